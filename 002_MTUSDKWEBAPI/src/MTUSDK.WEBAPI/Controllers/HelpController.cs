@@ -1,0 +1,47 @@
+using NSwag.Generation.WebApi;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace MTUSDK.WEBAPI.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
+    public class HelpController : ApiController
+    {
+        [HttpGet]
+        public async Task<HttpResponseMessage> MTUSDK()
+        {
+            var settings = new WebApiOpenApiDocumentGeneratorSettings()
+            {
+                DefaultUrlTemplate = "api/{controller}/{action}/{id}",
+                Title = "MTUSDK"
+            };
+            var generator = new WebApiOpenApiDocumentGenerator(settings);
+            var document = await generator.GenerateForControllerAsync<MTUSDKController>();
+            var json = document.ToJson();
+            HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);
+            response.Content = new StringContent(json);
+            response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
+            return response;
+        }
+        [HttpGet]
+        public async Task<HttpResponseMessage> MTPPSCRA()
+        {
+            var settings = new WebApiOpenApiDocumentGeneratorSettings()
+            {
+                DefaultUrlTemplate = "api/mtppscrahost/{action}/{id}",
+                Title = "MTPPSCRA"
+            };
+            var generator = new WebApiOpenApiDocumentGenerator(settings);
+            var document = await generator.GenerateForControllerAsync<MTPPSCRA.WEBAPI.Controllers.MTPPSCRAController>();
+            var json = document.ToJson();
+            HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);
+            response.Content = new StringContent(json);
+            response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/json");
+            return response;
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using MTLib;
+using SOLRILIO.WEBAPI;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace MTUSDK.WEBAPI.Models
+{
+    [DataContract]
+    public class SendAcquireResponseRequest
+    {
+        [DataMember]
+        public string DeviceID { get; set; }
+        [DataMember]
+        public string IssuerAuthenticationData { get; set; }
+        [DataMember]
+        public string IssuerScriptTemplate1 { get; set; }
+        [DataMember]
+        public string IssuerScriptTemplate2 { get; set; }
+        [DataMember]
+        public bool? Approval { get; set; }
+        [DataMember]
+        public bool Z3 { get; set; }
+        [DataMember]
+        public int WaitTime { get; set; }
+        [DataMember]
+        public int WaitTimeBeforeTransactionComplete { get; set; }
+        [DataMember]
+        public byte ApprovalStatus { get; set; }
+        [DataMember]
+        public string KSN { get; set; }
+        [DataMember]
+        public string DeviceSerialNumber { get; set; }
+        [DataMember]
+        public KeyValuePair<string, string>[] AdditionalRequestData { get; set; }
+        [DataMember]
+        public bool CloseDevice { get; set; }
+        [DataMember]
+        public int WaitBeforeEndSession { get; set; }
+        [DataMember]
+        public bool EndSession { get; set; }
+        [DataMember]
+        public int EndSessionDisplayMessage { get; set; }
+        [DataMember]
+        public bool CreateNewConnection { get; set; }
+
+        public SendAcquireResponseRequest() { }
+
+        public SendAcquireResponseRequest(RequestSendAcquirerResponseRequest request)
+        {
+            this.DeviceID = request.DeviceID;
+            this.ApprovalStatus = request.ApprovalStatus;
+            this.Approval = request.ApprovalStatus == 0;
+            IssuerScriptTemplate1 = request.IssuerScriptTemplate1;
+            IssuerScriptTemplate2 = request.IssuerScriptTemplate2;
+            IssuerAuthenticationData = request.IssuerAuthenticationData;
+            Z3 = false;
+        }
+
+    }
+
+
+}

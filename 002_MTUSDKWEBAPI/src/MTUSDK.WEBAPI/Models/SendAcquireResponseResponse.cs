@@ -1,0 +1,10 @@
+using SOLRILIO.WEBAPI;
+
+namespace MTUSDK.WEBAPI.Models
+{
+    public class SendAcquireResponseResponse
+    {
+       
+        public SendAcquireResponseResponse() { }
+    }
+}

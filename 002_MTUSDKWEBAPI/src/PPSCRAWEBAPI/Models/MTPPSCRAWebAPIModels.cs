@@ -1,0 +1,8 @@
+using System.ServiceModel;
+
+namespace SOLRILIO.WEBAPI
+{
+    #region API Mothod Signatures
+
+    #endregion
+}

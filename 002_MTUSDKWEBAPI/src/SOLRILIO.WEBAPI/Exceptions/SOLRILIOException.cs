@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+
+namespace SOLRILIO.WEBAPI
+{
+    [DataContract]
+    public class SOLRILIOException
+    {
+        [DataMember]
+        public string TransactionUTCTimestamp { get; set; }
+
+
+        [DataMember]
+        public KeyValuePair<string, string>[] AdditionalData { get; set; }
+
+    }
+}

@@ -1,0 +1,17 @@
+using SOLRILIOCommon;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Web;
+
+namespace SOLRILIO.WEBAPI
+{
+    [DataContract]
+    public class RequestEMVTagsResponse
+    {
+        [DataMember]
+        public SOLRILIOEMVTagInfo EMVTagOutput { get; set; }
+        [DataMember]
+        public KeyValuePair<string, string>[] AdditionalOutputData { get; set; }
+    }
+
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using VELLATIA.WEBAPI;
+
+namespace SOLRILIO.WEBAPI.Host
+{
+    /// <summary>
+    /// Derived Class must have Attribute for routing which will be controller name eg. WebAPIMTUSDK
+    /// as object Controller has default route while hosting
+    /// eg. api/WebAPIMTUSDK /VELLATIA/
+    /// </summary>
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
+    public class WebApiVELLATIAController : VELLATIA.WEBAPI.Controllers.VELLATIAController
+    {
+    }
+}

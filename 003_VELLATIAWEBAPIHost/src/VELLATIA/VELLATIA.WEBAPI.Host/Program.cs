@@ -1,0 +1,116 @@
+using VELLATIA.WEBAPI;
+using System;
+using System.Configuration;
+using System.ServiceModel.Channels;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using System.Web.Http.Filters;
+using System.Web.Http.SelfHost;
+using System.Web.Http.SelfHost.Channels;
+
+namespace SOLRILIO.WEBAPI.Host
+{
+    class Program
+    {
+        /// <summary>
+        /// Read Host configuration from settings
+        /// </summary>
+        private static String m_BaseAddress = ConfigurationManager.AppSettings["BASEADDRESS"];
+        private static String m_BaseProtocol = ConfigurationManager.AppSettings["PROTOCOL"];
+        private static String m_CorsOrigin = ConfigurationManager.AppSettings["CORS_ORIGIN"]; // should be "*" for any origin or specific url to be accessd
+        private static String m_CorsHeader = ConfigurationManager.AppSettings["CORS_HEADER"]; // should be "*" for any header or specific header asked by origin
+        private static String m_CorsMethod = ConfigurationManager.AppSettings["CORS_METHOD"]; // should be "*" for any Http method or specific method eg "GET, POST"
+        private static String m_EnableLog = ConfigurationManager.AppSettings["EnableLog"]; // should be true or false
+
+        private static void Main(string[] args)
+        {
+            // Application could be either hosted on HTTP or HTTPS
+            // Default is HTTP
+            var config = new HttpSelfHostConfiguration("http://localhost:9000");
+
+            //Set Protocol
+            if (m_BaseProtocol != null)
+            {
+                if (m_BaseProtocol.ToUpper().Equals("HTTPS"))
+                {
+                    config = new MyHttpsSelfHostConfiguration(m_BaseProtocol + "://" + m_BaseAddress);
+                }
+                else
+                {
+                    config = new HttpSelfHostConfiguration(m_BaseProtocol + "://" + m_BaseAddress);
+                }
+            }
+
+            // Add IgnoreNullValueFilter on Global Scope
+            // so that attribute [IgnoreNullValueFilter] is not required on each Controller
+            config.Filters.Add(new IgnoreNullValueFilter());
+
+            bool bEnableLog = false;
+
+            bool.TryParse(m_EnableLog, out bEnableLog);
+            
+            Logger.EnableLogToFile = bEnableLog;
+
+
+            // Turn on Cors
+            var corsattr = new EnableCorsAttribute(m_CorsOrigin, m_CorsHeader, m_CorsMethod);
+            config.EnableCors(corsattr);
+
+            // Register api routes
+            config.Routes.MapHttpRoute(
+                name: "SOLRILIO",
+                routeTemplate: "api/solriliohost/{action}/{id}",
+                defaults: new { controller = "WebApiPPSCRA", id = RouteParameter.Optional }
+            );
+
+            // Register Dynamic routes
+            config.Routes.MapHttpRoute(
+                name: "VELLATIA",
+                routeTemplate: "api/vellatia/{action}/{id}",
+                defaults: new { controller = "WebApiVELLATIA", id = RouteParameter.Optional }
+            );
+
+            // Register Help routes
+            config.Routes.MapHttpRoute(
+                name: "Help",
+                routeTemplate: "api/help/{action}/{id}",
+                defaults: new { controller = "WebApiHelp", id = RouteParameter.Optional }
+            );
+
+            config.Routes.MapHttpRoute(
+                name: "Sample",
+                routeTemplate: "sample/{id}",
+                defaults: new { controller = "sample" }
+            );
+
+
+            // Create & start server
+            using (var server = new HttpSelfHostServer(config))
+            {
+                server.OpenAsync().Wait();
+
+                Console.WriteLine("Host Started At:" + m_BaseProtocol + "://" + m_BaseAddress);
+
+                Console.ReadLine();
+            }
+        }
+    }
+
+    internal class MyHttpsSelfHostConfiguration : HttpSelfHostConfiguration
+    {
+        public MyHttpsSelfHostConfiguration(string baseAddress) : base(baseAddress)
+        {
+        }
+
+        public MyHttpsSelfHostConfiguration(Uri baseAddress) : base(baseAddress)
+        {
+        }
+
+        protected override BindingParameterCollection OnConfigureBinding(HttpBinding httpBinding)
+        {
+            // enable https
+            httpBinding.Security.Mode = HttpBindingSecurityMode.Transport;
+            return base.OnConfigureBinding(httpBinding);
+        }
+    }
+}
