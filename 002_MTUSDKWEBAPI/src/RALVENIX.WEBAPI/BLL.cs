@@ -8,10 +8,10 @@ namespace SOLRILIO.WEBAPI
     {
         public BLL()
         {
-            m_SOLRILIOHelperNew.deviceConnectionHasChanged += new EventHandler<SOLRILIOHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
-            m_SOLRILIOHelperNew.isDeviceAvailable += new SOLRILIOHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
-            m_SOLRILIOHelper.deviceConnectionHasChanged += new EventHandler<SOLRILIOHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
-            m_SOLRILIOHelper.isDeviceAvailable += new SOLRILIOHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
+            m_SOLRILIOHelperNew.deviceConnectionHasChanged += new EventHandler<MTPPSCRAHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
+            m_SOLRILIOHelperNew.isDeviceAvailable += new MTPPSCRAHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
+            m_SOLRILIOHelper.deviceConnectionHasChanged += new EventHandler<MTPPSCRAHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
+            m_SOLRILIOHelper.isDeviceAvailable += new MTPPSCRAHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
         }
         public bool getOpenedDeviceID(out string deviceId)
         {
@@ -34,7 +34,7 @@ namespace SOLRILIO.WEBAPI
             return true;
         }
 
-        private void M_SOLRILIOHelper_deviceConnectionHasChanged(object sender, SOLRILIOHelper.ConnectionInfo e)
+        private void M_SOLRILIOHelper_deviceConnectionHasChanged(object sender, MTPPSCRAHelper.ConnectionInfo e)
         {
             if (e.isConnected)
             {
@@ -57,9 +57,9 @@ namespace SOLRILIO.WEBAPI
         public const string PPSCRA_OPERATION_STATUS_HOST_CANCEL = "Host Cancel";
         public const string PPSCRA_OPERATION_STATUS_VERIFY_FAIL = "Verify Fail";
         public const string PPSCRA_OPERATION_STATUS_KEYPAD_SECURITY = "KeyPad Security";
-        SOLRILIOHelper m_SOLRILIOHelperNew = new SOLRILIOHelper();
-        SOLRILIOCommon m_SOLRILIOCommon = new SOLRILIOCommon();
-        static SOLRILIOHelper m_SOLRILIOHelper = new SOLRILIOHelper();
+        MTPPSCRAHelper m_SOLRILIOHelperNew = new MTPPSCRAHelper();
+        MTPPSCRACommon m_SOLRILIOCommon = new MTPPSCRACommon();
+        static MTPPSCRAHelper m_SOLRILIOHelper = new MTPPSCRAHelper();
         static ArrayList connectedDeviceArray = new ArrayList();
 
         public RequestOperationStatusResponse RequestOperationStatus()
@@ -69,22 +69,22 @@ namespace SOLRILIO.WEBAPI
             {
                 RequestOperationStatusResponse = m_SOLRILIOHelper.RequestOperationStatus();
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             return RequestOperationStatusResponse;
         }
@@ -93,13 +93,13 @@ namespace SOLRILIO.WEBAPI
             RequestEMVTagsResponse RequestEMVTagsResponse = new RequestEMVTagsResponse();
             if (RequestEMVTagsRequest == null)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, "Invalid Request Object", new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, "Invalid Request Object", new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestEMVTagsRequest.Data == null)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, "Invalid Data Request Object", new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, "Invalid Data Request Object", new FaultCode(System.Convert.ToString(101)));
             }
             try
             {
@@ -114,22 +114,22 @@ namespace SOLRILIO.WEBAPI
                     RequestEMVTagsResponse = m_SOLRILIOHelper.RequestEMVTags(RequestEMVTagsRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestEMVTagsRequest.EndSession)
             {
@@ -181,26 +181,26 @@ namespace SOLRILIO.WEBAPI
                 }
                 else
                 {
-                    SOLRILIOException ErrorDetail = new SOLRILIOException();
-                    throw new FaultException<SOLRILIOException>(ErrorDetail, "Invalid Parameter", new FaultCode(System.Convert.ToString(101)));
+                    MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                    throw new FaultException<MTPPSCRAException>(ErrorDetail, "Invalid Parameter", new FaultCode(System.Convert.ToString(101)));
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestSendCommandRequest.WaitBeforeEndSession > 0)
             {
@@ -251,22 +251,22 @@ namespace SOLRILIO.WEBAPI
                     RequestCardSwipeResponse = m_SOLRILIOHelper.RequestCardSwipe(RequestCardSwipeRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestCardSwipeRequest.EndSession)
             {
@@ -312,22 +312,22 @@ namespace SOLRILIO.WEBAPI
                     RequestManualCardResponse = m_SOLRILIOHelper.RequestManualCard(RequestManualCardRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestManualCardRequest.EndSession)
             {
@@ -374,22 +374,22 @@ namespace SOLRILIO.WEBAPI
                     RequestPINResponse = m_SOLRILIOHelper.RequestPIN(RequestPINRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestPINRequest.EndSession)
             {
@@ -436,22 +436,22 @@ namespace SOLRILIO.WEBAPI
                     RequestSendAcquirerResponseResponse = m_SOLRILIOHelper.RequestSendAcquirerResponse(RequestSendAcquirerResponseRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestSendAcquirerResponseRequest.EndSession)
             {
@@ -496,22 +496,22 @@ namespace SOLRILIO.WEBAPI
                     RequestEndEMVSessionResponse = m_SOLRILIOHelper.RequestEndEMVSession(DeviceRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             return RequestEndEMVSessionResponse;
         }
@@ -531,22 +531,22 @@ namespace SOLRILIO.WEBAPI
                     RequestDeviceStatusResponse = m_SOLRILIOHelper.RequestDeviceStatus(DeviceRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             return RequestDeviceStatusResponse;
         }
@@ -556,22 +556,22 @@ namespace SOLRILIO.WEBAPI
                 m_SOLRILIOHelper.closeDevice(true, ReleaseDeviceExRequest.EndSessionDisplayMessage);
 
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
         }
         public RequestSmartCardResponse RequestSmartCard(RequestSmartCardRequest RequestSmartCardRequest)
@@ -591,22 +591,22 @@ namespace SOLRILIO.WEBAPI
                     RequestSmartCardResponse = m_SOLRILIOHelper.RequestSmartCard(RequestSmartCardRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestSmartCardRequest.EndSession)
             {
@@ -659,22 +659,22 @@ namespace SOLRILIO.WEBAPI
                     RequestSmartCardExResponse = m_SOLRILIOHelper.RequestSmartCardEx(RequestSmartCardRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestSmartCardRequest.EndSession)
             {
@@ -722,22 +722,22 @@ namespace SOLRILIO.WEBAPI
                     RequestSignatureResponse = m_SOLRILIOHelper.RequestSignature(RequestSignatureRequest);
                 }
             }
-            catch (SOLRILIOCommon.SOLRILIOFaultException ex)
+            catch (MTPPSCRACommon.MTPPSCRAFaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 ErrorDetail.AdditionalData = ex.AdditionalData;
                 ErrorDetail.TransactionUTCTimestamp = ex.TransactionUTCTimestamp;
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, ex.Code);
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, ex.Code);
             }
             catch (FaultException ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             catch (Exception ex)
             {
-                SOLRILIOException ErrorDetail = new SOLRILIOException();
-                throw new FaultException<SOLRILIOException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
+                MTPPSCRAException ErrorDetail = new MTPPSCRAException();
+                throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
             if (RequestSignatureRequest.EndSession)
             {

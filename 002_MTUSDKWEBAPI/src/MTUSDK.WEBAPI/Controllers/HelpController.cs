@@ -20,7 +20,7 @@ namespace MTUSDK.WEBAPI.Controllers
                 Title = "MTUSDK"
             };
             var generator = new WebApiOpenApiDocumentGenerator(settings);
-            var document = await generator.GenerateForControllerAsync<MTUSDKController>();
+            var document = await generator.GenerateForControllerAsync<VELLATIA.WEBAPI.Controllers.VELLATIAController>();
             var json = document.ToJson();
             HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);
             response.Content = new StringContent(json);
@@ -32,11 +32,11 @@ namespace MTUSDK.WEBAPI.Controllers
         {
             var settings = new WebApiOpenApiDocumentGeneratorSettings()
             {
-                DefaultUrlTemplate = "api/mtppscrahost/{action}/{id}",
+                DefaultUrlTemplate = "api/solriliohost/{action}/{id}",
                 Title = "MTPPSCRA"
             };
             var generator = new WebApiOpenApiDocumentGenerator(settings);
-            var document = await generator.GenerateForControllerAsync<MTPPSCRA.WEBAPI.Controllers.MTPPSCRAController>();
+            var document = await generator.GenerateForControllerAsync<SOLRILIO.WEBAPI.Controllers.SOLRILIOController>();
             var json = document.ToJson();
             HttpResponseMessage response = new HttpResponseMessage(HttpStatusCode.OK);
             response.Content = new StringContent(json);

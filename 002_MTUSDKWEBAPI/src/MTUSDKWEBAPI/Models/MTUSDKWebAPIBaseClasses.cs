@@ -12,7 +12,9 @@ namespace MTUSDK.WEBAPI.Models
         Processing = 3,
         Cleaning = 4,
         End = 5,
-        Error = 6
+        Error = 6,
+        Start = 7, // a session has started and waits for the next request
+        Data = End // finished with a result: the flow is removed from BusinessLogicManager
     }
 
     public interface IBusinessLogic : IDisposable

@@ -112,7 +112,7 @@ namespace MTUSDK.WEBAPI.BLL
                 {
                     EndPan(true);
                 }
-                PANData panData = PANDataBuilder.GetPANData(deviceType, data.ByteArray);
+                MTUSDKNET.PANData panData = PANDataBuilder.GetPANData(deviceType, data.ByteArray);
                 response.KSN = utils.ByteArrayToHexString(panData.KSN);
                 response.Data = utils.ByteArrayToHexString(panData.Data);
                 response.EncryptionType = panData.EncryptionType;
@@ -153,8 +153,8 @@ namespace MTUSDK.WEBAPI.BLL
             }
             else if (eventType == EventType.OPERATION_STATUS)
             {
-                OperationStatus Status = OperationStatusBuilder.GetStatusCode(data.StringValue);
-                if (Status == OperationStatus.OP_ERROR)
+                MTUSDKNET.OperationStatus Status = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                if (Status == MTUSDKNET.OperationStatus.OP_ERROR)
                 {
                     MakeResponse(false, data.StringValue);
                 }

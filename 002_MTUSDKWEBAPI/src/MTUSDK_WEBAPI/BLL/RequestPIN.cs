@@ -129,8 +129,8 @@ namespace MTUSDK.WEBAPI.BLL
             }
             else if (eventType == EventType.OPERATION_STATUS)
             {
-                OperationStatus Status = OperationStatusBuilder.GetStatusCode(data.StringValue);
-                if (Status == OperationStatus.OP_ERROR)
+                MTUSDKNET.OperationStatus Status = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                if (Status == MTUSDKNET.OperationStatus.OP_ERROR)
                 {
                     response.OperationStatus = 128;
                     MakeResponse(false, data.StringValue);

@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Json;
 namespace SOLRILIO.WEBAPI
 {
     [DataContract]
-    public class SOLRILIOException
+    public class MTPPSCRAException
     {
         [DataMember]
         public string TransactionUTCTimestamp { get; set; }

@@ -1,4 +1,4 @@
-using SOLRILIOCommon;
+using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Web;
@@ -9,7 +9,7 @@ namespace SOLRILIO.WEBAPI
     public class RequestSignatureResponse
     {
         [DataMember]
-        public SOLRILIOSignatureInfo SignatureOutput { get; set; }
+        public MTPPSCRASignatureInfo SignatureOutput { get; set; }
         [DataMember]
         public KeyValuePair<string, string>[] AdditionalOutputData { get; set; }
     }

@@ -1,4 +1,4 @@
-using SOLRILIOCommon;
+using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Web;
@@ -9,7 +9,7 @@ namespace SOLRILIO.WEBAPI
     public class RequestManualCardResponse
     {
         [DataMember]
-        public SOLRILIOCardInfo CardManualOutput { get; set; }
+        public MTPPSCRACardInfo CardManualOutput { get; set; }
         [DataMember]
         public int StatusCode { get; set; }
         [DataMember]

@@ -1,4 +1,4 @@
-using SOLRILIOCommon;
+using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 using System.Runtime.Serialization;
 
 namespace SOLRILIO.WEBAPI

@@ -745,3 +745,146 @@ namespace SOLRILIO.WEBAPI
       
     }
 }
+
+namespace SOLRILIO.WEBAPI.Controllers
+{
+    using System.Net;
+    using System.Web.Http.Cors;
+
+    /// <summary>
+    /// Web API of the PPSCRA service: each action takes its request as JSON body and hands it on to MTPPSCRAService
+    /// </summary>
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
+    public class SOLRILIOController : ApiController
+    {
+        private MTPPSCRAService m_MTPPSCRAService = new MTPPSCRAService();
+
+        /// <summary>
+        /// Runs a service call; a fault of the service becomes an error response carrying the fault's code, message and detail
+        /// </summary>
+        private T Call<T>(Func<T> serviceCall)
+        {
+            try
+            {
+                return serviceCall();
+            }
+            catch (FaultException<MTPPSCRAException> fe)
+            {
+                HttpError error = new HttpError(fe.Message) { { "Code", fe.Code.Name }, { "Detail", fe.Detail } };
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, error));
+            }
+        }
+
+        /// <summary>
+        /// Returns the current operation status
+        /// </summary>
+        public RequestOperationStatusResponse RequestOperationStatus()
+        {
+            return Call(() => m_MTPPSCRAService.RequestOperationStatus());
+        }
+
+        /// <summary>
+        /// Requests the cardholder to swipe a card
+        /// </summary>
+        public RequestCardSwipeResponse RequestCardSwipe(RequestCardSwipeRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestCardSwipe(request));
+        }
+
+        /// <summary>
+        /// Requests the cardholder to enter the card data manually
+        /// </summary>
+        public RequestManualCardResponse RequestManualCard(RequestManualCardRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestManualCard(request));
+        }
+
+        /// <summary>
+        /// Requests the cardholder to enter the PIN
+        /// </summary>
+        public RequestPINResponse RequestPIN(RequestPINRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestPIN(request));
+        }
+
+        /// <summary>
+        /// Requests the cardholder to sign
+        /// </summary>
+        public RequestSignatureResponse RequestSignature(RequestSignatureRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestSignature(request));
+        }
+
+        /// <summary>
+        /// Sends a command to the device and returns its response
+        /// </summary>
+        public RequestSendCommandResponse RequestSendCommand(RequestSendCommandRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestSendCommand(request));
+        }
+
+        /// <summary>
+        /// Starts an EMV transaction on an inserted or tapped card
+        /// </summary>
+        public RequestSmartCardResponse RequestSmartCard(RequestSmartCardRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestSmartCard(request));
+        }
+
+        /// <summary>
+        /// Starts an EMV transaction on an inserted or tapped card, with the ARQC and batch data apart
+        /// </summary>
+        public RequestSmartCardExResponse RequestSmartCardEx(RequestSmartCardRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestSmartCardEx(request));
+        }
+
+        /// <summary>
+        /// Sends the acquirer's authorization response (ARPC) to the device
+        /// </summary>
+        public RequestSendAcquirerResponseResponse RequestSendAcquirerResponse(RequestSendAcquirerResponseRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestSendAcquirerResponse(request));
+        }
+
+        /// <summary>
+        /// Reads or writes EMV tags
+        /// </summary>
+        public RequestEMVTagsResponse RequestEMVTags(RequestEMVTagsRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestEMVTags(request));
+        }
+
+        /// <summary>
+        /// Ends the current EMV session
+        /// </summary>
+        public RequestEndEMVSessionResponse RequestEndEMVSession(RequestEndEMVSessionRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestEndEMVSession(request));
+        }
+
+        /// <summary>
+        /// Returns the device status
+        /// </summary>
+        public RequestDeviceStatusResponse RequestDeviceStatus(RequestDeviceStatusRequest request)
+        {
+            return Call(() => m_MTPPSCRAService.RequestDeviceStatus(request));
+        }
+
+        /// <summary>
+        /// Releases the device and ends the session with it
+        /// </summary>
+        public void ReleaseDeviceEx(ReleaseDeviceExRequest request)
+        {
+            Call(() => { m_MTPPSCRAService.ReleaseDevice(request); return true; });
+        }
+
+        /// <summary>
+        /// Releases the device with the default options
+        /// </summary>
+        public void ReleaseDevice()
+        {
+            ReleaseDeviceEx(new ReleaseDeviceExRequest());
+        }
+    }
+}

@@ -84,15 +84,15 @@ namespace MTUSDK.WEBAPI.BLL
 
             if (eventType == EventType.OperationStatus)
             {
-                OperationStatus status = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                MTUSDKNET.OperationStatus status = OperationStatusBuilder.GetStatusCode(data.StringValue);
 
                 switch (status)
                 {
-                    case OperationStatus.Error:
+                    case MTUSDKNET.OperationStatus.Error:
                         MakeResponse(false, data.StringValue);
                         break;
 
-                    case OperationStatus.Success:
+                    case MTUSDKNET.OperationStatus.Success:
                         if (Request.WaitTime == 0)
                         {
                             MakeResponse(true, data.StringValue);

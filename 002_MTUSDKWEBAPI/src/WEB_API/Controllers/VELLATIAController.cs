@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Cors;
-using VELLATIA.WEBAPI.BLL;
-using VELLATIA.WEBAPI.Models;
+using MTUSDK.WEBAPI;
+using MTUSDK.WEBAPI.BLL;
+using MTUSDK.WEBAPI.Models;
 using MTUSDKNET;
 
 namespace VELLATIA.WEBAPI.Controllers
@@ -31,7 +32,7 @@ namespace VELLATIA.WEBAPI.Controllers
 
             string deviceID = DeviceManager.ConnectDevice( request.DeviceType, request.ConnectionType,
                 request.DeviceAddress,
-                referenceAddress, (CertificateInfo) request.Certificate);
+                referenceAddress, (MTUSDKNET.CertificateInfo) request.Certificate);
             if (string.IsNullOrWhiteSpace(deviceID)) return new ConnectDeviceResponse
             {
                 DeviceID = deviceID,
@@ -336,14 +337,14 @@ namespace VELLATIA.WEBAPI.Controllers
                 return new DeviceOperationStatusResponse
                 {
                     DeviceID = device.Name??"",
-                    OperationStatus = bl==null?OperationStatus.NONE:OperationStatus.OPERATION
+                    OperationStatus = bl==null?MTUSDK.WEBAPI.Models.OperationStatus.IDLE:MTUSDK.WEBAPI.Models.OperationStatus.BUSY
                 };
             }
 
             return new DeviceOperationStatusResponse
             {
                 DeviceID = "",
-                OperationStatus = OperationStatus.UNKNOWN
+                OperationStatus = MTUSDK.WEBAPI.Models.OperationStatus.UNKNOWN
             };
         }
         public RequestPINWithPANFromCardResponse RequestPINWithPANFromCard(RequestPINWithPANFromCardRequest request)

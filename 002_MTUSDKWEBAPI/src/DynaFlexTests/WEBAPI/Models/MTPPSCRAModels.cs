@@ -1,4 +1,4 @@
-using SOLRILIO.WEBAPI.MTPPSCRACommon;
+using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 
 namespace MTUSDK.WEBAPI.Models
 {

@@ -1,4 +1,4 @@
-using SOLRILIO.WEBAPI.MTPPSCRACommon;
+using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 namespace MTUSDK.WEBAPI.Models

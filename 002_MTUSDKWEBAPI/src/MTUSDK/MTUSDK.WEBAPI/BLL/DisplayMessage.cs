@@ -83,19 +83,19 @@ namespace MTUSDK.WEBAPI.BLL
             if (eventType == EventType.MTUSDK_EVENT_OPERATION_STATUS)
             {
 
-                OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                MTUSDKNET.OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
                 switch (statusCode)
                 {
-                    case OperationStatus.Start:
+                    case MTUSDKNET.OperationStatus.Start:
                         {
                             break;
                         }
-                    case OperationStatus.Error:
+                    case MTUSDKNET.OperationStatus.Error:
                         {
                              MakeResponse(false, data.StringValue);
                             break;
                         }
-                    case OperationStatus.End:
+                    case MTUSDKNET.OperationStatus.End:
                         {
                             if (Request.WaitTime == 0)
                             {

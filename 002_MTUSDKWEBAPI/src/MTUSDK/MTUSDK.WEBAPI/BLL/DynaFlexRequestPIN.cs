@@ -184,7 +184,7 @@ namespace MTUSDK.WEBAPI.BLL
         public bool EndPin(EndPinSessionOptions option)
         {
             byte wait = 0xFF;
-            if (option == EndPinSessionOptions.Completed)
+            if (option == EndPinSessionOptions.Success)
             {
                 wait = 0xFF;
             }
@@ -203,7 +203,7 @@ namespace MTUSDK.WEBAPI.BLL
         public bool EndPan(EndPinSessionOptions option)
         {
             byte wait = 0xFF;
-            if (option == EndPinSessionOptions.Completed)
+            if (option == EndPinSessionOptions.Success)
             {
                 wait = 0xFF;
             }
@@ -284,20 +284,20 @@ namespace MTUSDK.WEBAPI.BLL
 
             if (eventType == EventType.MTUSDK_EVENT_OPERATION_STATUS)
             {
-                OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                MTUSDKNET.OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
                 switch (statusCode)
                 {
-                    case OperationStatus.Start:
+                    case MTUSDKNET.OperationStatus.Start:
                         {
                             sessionState = PINSessionState.Started;
                             break;
                         }
-                    case OperationStatus.Error:
+                    case MTUSDKNET.OperationStatus.Error:
                         {
                             MakeResponse(false, data.StringValue);
                             break;
                         }
-                    case OperationStatus.End:
+                    case MTUSDKNET.OperationStatus.End:
                         {
                             if (endRequest != null)
                             {

@@ -101,10 +101,10 @@ namespace MTUSDK.WEBAPI.BLL
             }
             if (eventType == EventType.MTUSDK_EVENT_OPERATION_STATUS)
             {
-                OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
+                MTUSDKNET.OperationStatus statusCode = OperationStatusBuilder.GetStatusCode(data.StringValue);
                 switch (statusCode)
                 {
-                    case OperationStatus.Error:
+                    case MTUSDKNET.OperationStatus.Error:
                         {
                             MakeResponse(false, data.StringValue);
                             break;

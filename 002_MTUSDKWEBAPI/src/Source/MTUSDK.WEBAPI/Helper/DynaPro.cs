@@ -85,7 +85,7 @@ namespace MTUSDK.WEBAPI.Helper
             cd.EncryptedTrack3 = TLV.getTagValue(tlvData, TAG_ENC_TRACK3);
             cd.EncryptedTrack3Length = (byte)(cd.EncryptedTrack3.Length / 2);
             cd.KSN = TLV.getTagValue(tlvData, TAG_KSN);
-            cd.MagTekSerialNumber = utils.HexToASCIIString(TLV.getTagValue(tlvData, TAG_DEVICE_SN));
+            cd.TelsaLioSerialNumber = utils.HexToASCIIString(TLV.getTagValue(tlvData, TAG_DEVICE_SN));
             cd.CardType = byte.Parse(TLV.getTagValue(tlvData, TAG_CARD_TYPE), System.Globalization.NumberStyles.HexNumber); 
             cd.CardData = TLV.getTagValue(tlvData, TAG_MSR_DATA);
             cd.EncryptedMagnePrint = TLV.getTagValue(tlvData, TAG_ENC_MP);
