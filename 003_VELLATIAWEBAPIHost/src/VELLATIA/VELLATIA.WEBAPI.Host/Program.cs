@@ -1,4 +1,4 @@
-using VELLATIA.WEBAPI;
+using MTUSDK.WEBAPI;
 using System;
 using System.Configuration;
 using System.ServiceModel.Channels;
@@ -85,9 +85,17 @@ namespace SOLRILIO.WEBAPI.Host
 
 
             // Create & start server
-            using (var server = new HttpSelfHostServer(config))
+            // Under Mono, opening now and then faults (NullReferenceException in HttpSelfHostServer.BeginAcceptChannel)
+            // and leaves the listener bound: close that server and open a new one on the same configuration
+            var server = new HttpSelfHostServer(config);
+            while (server.OpenAsync().ContinueWith(open => open.IsFaulted).Result)
             {
-                server.OpenAsync().Wait();
+                server.CloseAsync().Wait();
+                server.Dispose();
+                server = new HttpSelfHostServer(config);
+            }
+            using (server)
+            {
 
                 Console.WriteLine("Host Started At:" + m_BaseProtocol + "://" + m_BaseAddress);
 

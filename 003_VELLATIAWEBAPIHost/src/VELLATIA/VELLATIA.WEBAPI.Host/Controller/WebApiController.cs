@@ -13,7 +13,7 @@ namespace SOLRILIO.WEBAPI.Host
     /// eg. api/WebAPIHelp /Help/
     /// </summary>
     [EnableCors(origins: "*", headers: "*", methods: "*")]
-    public class WebApiHelpController : VELLATIA.WEBAPI.Controllers.HelpController
+    public class WebApiHelpController : MTUSDK.WEBAPI.Controllers.HelpController
     {
     }
 
@@ -31,7 +31,7 @@ namespace SOLRILIO.WEBAPI.Host
                 {
                     return new HttpResponseMessage() { StatusCode = HttpStatusCode.NotFound };
                 }
-                result.Content = new StreamContent(System.IO.File.Open(strPath, System.IO.FileMode.Open));
+                result.Content = new ByteArrayContent(System.IO.File.ReadAllBytes(strPath));
                 result.Content.Headers.ContentType = new MediaTypeHeaderValue("text/html");
                 return result;
             }

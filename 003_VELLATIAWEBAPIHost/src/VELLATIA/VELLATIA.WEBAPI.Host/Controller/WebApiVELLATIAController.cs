@@ -4,7 +4,7 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Cors;
-using VELLATIA.WEBAPI;
+using MTUSDK.WEBAPI;
 
 namespace SOLRILIO.WEBAPI.Host
 {
