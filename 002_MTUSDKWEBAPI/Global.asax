@@ -1,0 +1,1 @@
+<%@ Application Inherits="MTUSDK.WEBAPI.WebApiApplication" Language="C#" %>
