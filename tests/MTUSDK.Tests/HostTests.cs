@@ -74,5 +74,17 @@ namespace MTUSDK.Tests
                 host.Join();
             }
         }
+            [Fact]
+        public void WebHostedConfigurationServesTheLibraryControllersWithCors()
+        {
+            // what Global.asax's WebApiApplication.Application_Start registers
+            var config = new System.Web.Http.HttpConfiguration();
+            MTUSDK.WEBAPI.WebApiConfig.Register(config);
+            var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/vellatia/CheckHealth");
+            request.Headers.Add("Origin", "http://example.org");
+            var answer = new HttpClient(new System.Web.Http.HttpServer(config)).SendAsync(request).Result;
+            Assert.Equal("*", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
+            Assert.Equal("[\"TelsaLio VELLATIA WEB API\",\"OK\"]", answer.Content.ReadAsStringAsync().Result);
+        }
     }
 }
