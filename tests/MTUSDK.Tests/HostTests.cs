@@ -74,7 +74,8 @@ namespace MTUSDK.Tests
                 host.Join();
             }
         }
-            [Fact]
+
+        [Fact]
         public void WebHostedConfigurationServesTheLibraryControllersWithCors()
         {
             // what Global.asax's WebApiApplication.Application_Start registers
