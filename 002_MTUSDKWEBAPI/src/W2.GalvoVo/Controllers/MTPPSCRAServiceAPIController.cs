@@ -65,7 +65,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -119,7 +119,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -179,7 +179,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -240,7 +240,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -306,7 +306,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -351,7 +351,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -396,7 +396,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -437,7 +437,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -490,7 +490,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -541,7 +541,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -605,7 +605,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -664,7 +664,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
@@ -726,7 +726,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException MTPPSCRAException = new MTPPSCRAException();
 
                 // throw the exception back to the caller
-                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, new FaultCode(Convert.ToString(101)));
+                throw new System.ServiceModel.FaultException<MTPPSCRAException>(MTPPSCRAException, fe.Message, fe.Code);
             }
             catch (System.Exception ex)
             {
