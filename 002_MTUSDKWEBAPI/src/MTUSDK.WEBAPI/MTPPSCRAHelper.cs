@@ -814,6 +814,7 @@ namespace SOLRILIO.WEBAPI
                         {
                             response.ResultMessage = "EMV Session active with ICC Card seated.";
                             response.ResultStatus = false;
+                            m_OperationStatus = OperationStatus.IDLE;
                             return response;
                         }
                         response.ResultStatus = true;
