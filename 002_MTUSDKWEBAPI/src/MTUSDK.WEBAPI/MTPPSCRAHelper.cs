@@ -1938,6 +1938,7 @@ namespace SOLRILIO.WEBAPI
                 m_SmartCardTransactionExOutput[i].MaskedICCTrack2 = "";
                 m_SmartCardTransactionExOutput[i].ServiceCode = "";
                 m_SmartCardTransactionExOutput[i].MerchantData = "";
+                m_SmartCardTransactionExOutput[i].ApplicationIdentifier = null;
             }
             m_SmartCardTransactionOutput.CardBrand = null;
             m_SmartCardTransactionOutput.ApplicationIdentifier = null;
