@@ -814,6 +814,7 @@ namespace SOLRILIO.WEBAPI
                         {
                             response.ResultMessage = "EMV Session active with ICC Card seated.";
                             response.ResultStatus = false;
+                            m_OperationStatus = OperationStatus.IDLE;
                             return response;
                         }
                         response.ResultStatus = true;
@@ -1937,6 +1938,7 @@ namespace SOLRILIO.WEBAPI
                 m_SmartCardTransactionExOutput[i].MaskedICCTrack2 = "";
                 m_SmartCardTransactionExOutput[i].ServiceCode = "";
                 m_SmartCardTransactionExOutput[i].MerchantData = "";
+                m_SmartCardTransactionExOutput[i].ApplicationIdentifier = null;
             }
             m_SmartCardTransactionOutput.CardBrand = null;
             m_SmartCardTransactionOutput.ApplicationIdentifier = null;
