@@ -36,10 +36,14 @@ namespace MTUSDK.Tests
         [Fact]
         public async Task OperationStatusIsBusyWhileTheDeviceIsAsked()
         {
-            Pinpad("track2=;4111111111111111=2512101?", "delay=500");
-            var swipe = Task.Run(() => Host().RequestCardSwipe(new RequestCardSwipeRequest { DeviceID = Pad, WaitTime = 2 }));
-            await Task.Delay(250);
+            Pinpad("track2=;4111111111111111=2512101?", "delay=2000");
+            var swipe = Task.Run(() => Host().RequestCardSwipe(new RequestCardSwipeRequest { DeviceID = Pad, WaitTime = 4 }));
             var during = Host().RequestOperationStatus();
+            while (during.OperationStatus != OperationStatus.BUSY && !swipe.IsCompleted)
+            {
+                await Task.Delay(20);
+                during = Host().RequestOperationStatus();
+            }
             await swipe;
 
             Assert.Equal(OperationStatus.BUSY, during.OperationStatus);

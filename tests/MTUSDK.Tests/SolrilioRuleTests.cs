@@ -82,7 +82,7 @@ namespace MTUSDK.Tests
         [Fact]
         public async Task FaultsReachTheCallerWithTheCodeThatRaisedThem()
         {
-            Pinpad("delay=400");
+            Pinpad("delay=2000");
             Assert.Equal("101 Invalid Parameter", Fault(() => Host().RequestCardSwipe(null)));
             Assert.Equal("101 Invalid Request Object", Fault(() => Host().RequestEMVTags(null)));
             Assert.Equal("101 Invalid Data Parameter", Fault(() => Host().RequestSendCommand(new RequestSendCommandRequest { DeviceID = Pad })));
@@ -91,8 +91,11 @@ namespace MTUSDK.Tests
             Assert.Equal("104 Device Open Failed", Fault(() => Host().RequestPIN(new RequestPINRequest { DeviceID = "USB://PP99", WaitTime = 1 })));
             Assert.Equal("105 Invalid Amount", Fault(() => Host().RequestSmartCard(new RequestSmartCardRequest { DeviceID = Pad, Amount = -1 })));
 
-            var swipe = Task.Run(() => Host().RequestCardSwipe(new RequestCardSwipeRequest { DeviceID = Pad, WaitTime = 1 }));
-            await Task.Delay(200);
+            var swipe = Task.Run(() => Host().RequestCardSwipe(new RequestCardSwipeRequest { DeviceID = Pad, WaitTime = 4 }));
+            while (Host().RequestOperationStatus().OperationStatus != OperationStatus.BUSY && !swipe.IsCompleted)
+            {
+                await Task.Delay(20);
+            }
             Assert.Equal("102 Busy With Device[" + Pad + "]", Fault(() => Host().RequestSignature(new RequestSignatureRequest { DeviceID = Pad })));
             await swipe;
         }
