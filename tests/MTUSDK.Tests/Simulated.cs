@@ -14,7 +14,7 @@ namespace MTUSDK.Tests
     {
         public static void Device(params string[] lines)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mtusdk-tests.simulation");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.simulation");
             File.WriteAllLines(path, lines);
             Environment.SetEnvironmentVariable("DEVICE_SIMULATION", path);
         }
