@@ -96,7 +96,7 @@ namespace MTUSDK.WEBAPI.BLL
             {
                 panResponse.ResultStatus = success;
                 panResponse.ResultMessage = message;
-                pinResponse.State = sessionState;
+                panResponse.State = sessionState;
                 UpdateState(success ? BL_State.Start : BL_State.Error, message, panResponse);
             }
         }
