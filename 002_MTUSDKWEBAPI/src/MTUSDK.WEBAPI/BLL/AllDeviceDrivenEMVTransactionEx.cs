@@ -280,6 +280,7 @@ namespace MTUSDK.WEBAPI.BLL
             switch (state)
             {
                 case EMVTransactionState.WaitForAuthorization:
+                    response.ResultStatus = true;
                     UpdateState(BL_State.Processing, message, response);
                     break;
                 case EMVTransactionState.Approved:
