@@ -143,10 +143,10 @@ namespace MTUSDK.WEBAPI.Models
         ///  <para>Read SmartCardRequest definition</para>
         /// </summary>
         /// <param name="request">SendAcquireResponseRequest object defining the information requested</param>
-        /// <returns>SmartCardResponse object defining the response the device gives</returns>
+        /// <returns>SmartCardResponse (SmartCardExResponse after RequestSmartCardEx) object defining the response the device gives</returns>
         [OperationContractAttribute()]
         [FaultContract(typeof(MTUSDKException))]
-        SmartCardResponse RequestSendAcquirerResponse(SendAcquireResponseRequest request);
+        object RequestSendAcquirerResponse(SendAcquireResponseRequest request);
 
         /// <summary>
         /// <para>Uses to trigger the device or an external signature pad to sign receipt at cash register When completed signature image is sent to the host</para>

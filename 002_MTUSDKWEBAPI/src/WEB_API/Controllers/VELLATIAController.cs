@@ -478,7 +478,7 @@ namespace VELLATIA.WEBAPI.Controllers
             };
         }
 
-        public SmartCardResponse RequestSendAcquirerResponse(SendAcquireResponseRequest request)
+        public object RequestSendAcquirerResponse(SendAcquireResponseRequest request)
         {
             if (request == null)
                 throw new Exception("Invalid request!");
@@ -499,8 +499,8 @@ namespace VELLATIA.WEBAPI.Controllers
                     };
                 bl.Start();
                 BL_UpdatingInfo update = bl.WaitForNextUpdate(5);
-                if (update.AttachedObject is SmartCardResponse)
-                    return update.AttachedObject as SmartCardResponse;
+                if (update.AttachedObject is SmartCardResponse || update.AttachedObject is SmartCardExResponse)
+                    return update.AttachedObject;
                 return new SmartCardResponse
                 {
                     DeviceID = request.DeviceID,
