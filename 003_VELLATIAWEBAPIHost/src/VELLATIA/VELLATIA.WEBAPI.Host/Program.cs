@@ -41,6 +41,10 @@ namespace SOLRILIO.WEBAPI.Host
                 }
             }
 
+            // Under Mono every pending receive keeps a thread-pool thread blocked: the default of 100 per processor
+            // starves the pool (seconds a request, and no answer at all after about a hundred requests)
+            config.MaxConcurrentRequests = 8;
+
             // Add IgnoreNullValueFilter on Global Scope
             // so that attribute [IgnoreNullValueFilter] is not required on each Controller
             config.Filters.Add(new IgnoreNullValueFilter());
