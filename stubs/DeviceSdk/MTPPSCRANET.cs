@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DeviceSimulation;
+using MagTek;
 
 namespace MTLIB
 {
@@ -177,9 +178,9 @@ namespace MTPPSCRANET
                 c.Track2Status = c.EncTrack2Status = (byte)(t2 == "" ? 1 : 0);
                 c.Track3Status = c.EncTrack3Status = (byte)(t3 == "" ? 1 : 0);
                 c.CardStatus = (byte)(t1 + t2 + t3 == "" ? 0x0E : 0);
-                c.EncTrack1 = ToHex(Encoding.ASCII.GetBytes(t1));
-                c.EncTrack2 = ToHex(Encoding.ASCII.GetBytes(t2));
-                c.EncTrack3 = ToHex(Encoding.ASCII.GetBytes(t3));
+                c.EncTrack1 = Encoding.ASCII.GetBytes(t1).ByteArrayToHexString();
+                c.EncTrack2 = Encoding.ASCII.GetBytes(t2).ByteArrayToHexString();
+                c.EncTrack3 = Encoding.ASCII.GetBytes(t3).ByteArrayToHexString();
                 c.KSN = Simulation.Get("ksn").ToUpperInvariant();
                 c.SerialNumber = Simulation.Get("serial");
                 int end = t2.IndexOf('=');
@@ -197,18 +198,9 @@ namespace MTPPSCRANET
                 byte status = Person();
                 string sep = string.IsNullOrEmpty(fieldSep) ? "," : fieldSep;
                 string ksn = status == 0 ? Simulation.Get("ksn").ToUpperInvariant() : "";
-                string block = status == 0 ? PinBlock(Simulation.Get("pin"), Simulation.Get("pan")) : "";
+                string block = status == 0 ? Simulation.PinBlock(Simulation.Get("pin"), Simulation.Get("pan")).ByteArrayToHexString() : "";
                 onPinRequestComplete?.Invoke(ksn + sep + block + sep + status);
             });
-        }
-
-        // ISO 9564 format 0: (0, PIN length, PIN, F padding) XOR (0000, the 12 PAN digits before the check digit).
-        private static string PinBlock(string pin, string pan)
-        {
-            string digits = "000000000000" + (pan.Length > 0 ? pan.Substring(0, pan.Length - 1) : "");
-            byte[] p = Hex(("0" + pin.Length.ToString("X") + pin).PadRight(16, 'F'));
-            byte[] a = Hex("0000" + digits.Substring(digits.Length - 12));
-            return ToHex(p.Zip(a, (x, y) => (byte)(x ^ y)).ToArray());
         }
 
         public int requestSignature(int wait, int tones, int options)
@@ -254,25 +246,12 @@ namespace MTPPSCRANET
             {
                 byte[] arpc = data.Take(len).ToArray();
                 int framed = arpc[0] << 8 | arpc[1];
-                code = Find(framed <= arpc.Length - 2 ? arpc.Skip(2).Take(framed).ToArray() : arpc, "8A");
+                code = utils.HexStringToByteArray(TLV.getTagValue(TLV.parseTLVData(framed <= arpc.Length - 2 ? arpc.Skip(2).Take(framed).ToArray() : arpc), "8A"));
             }
             catch (Exception)
             {
             }
             return Ask(() => Batch((byte)(code != null && code.SequenceEqual(new byte[] { 0x30, 0x30 }) ? 0 : 1), code));
-        }
-
-        private static byte[] Find(byte[] data, string tag)
-        {
-            foreach (var t in ParseTlv(data))
-            {
-                byte[] found = t.Key == tag ? t.Value : (Convert.ToByte(t.Key.Substring(0, 2), 16) & 0x20) != 0 ? Find(t.Value, tag) : null;
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
 
         private void Batch(byte transactionStatus, byte[] code)
@@ -464,7 +443,7 @@ namespace MTPPSCRANET
                     {
                     }
                 }
-                string tag = ToHex(data.Skip(start).Take(i - start).ToArray());
+                string tag = data.Skip(start).Take(i - start).ToArray().ByteArrayToHexString();
                 int length = data[i++];
                 for (int n = length > 0x80 ? length & 0x7F : 0, k = 0; k < n; k++)
                 {
@@ -488,11 +467,6 @@ namespace MTPPSCRANET
                 throw new FormatException("odd hex string");
             }
             return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
-        }
-
-        private static string ToHex(byte[] bytes)
-        {
-            return BitConverter.ToString(bytes).Replace("-", "");
         }
     }
 }

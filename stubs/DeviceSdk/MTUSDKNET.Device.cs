@@ -449,19 +449,10 @@ namespace MTUSDKNET
             return utils.HexStringToByteArray(T("DFDF25", Ascii(Get("serial"))) + T("F4", msr));
         }
 
-        /// <summary>PIN event data: ISO 9564 format 0 PIN block (PIN field XOR the PAN's 12 rightmost digits before the check digit).</summary>
+        /// <summary>PIN event data: ISO 9564 format 0 PIN block.</summary>
         private static byte[] PinData(PINRequest request, string pan)
         {
-            string pin = Get("pin");
-            string digits = pan.Length > 1 ? pan.Substring(0, pan.Length - 1) : "";
-            digits = digits.Length > 12 ? digits.Substring(digits.Length - 12) : digits.PadLeft(12, '0');
-            byte[] block = utils.HexStringToByteArray(("0" + pin.Length.ToString("X") + pin).PadRight(16, 'F'));
-            byte[] panField = utils.HexStringToByteArray("0000" + digits);
-            for (int i = 0; i < 8; i++)
-            {
-                block[i] ^= panField[i];
-            }
-            return Pack(request.Format, block);
+            return Pack(request.Format, Simulation.PinBlock(Get("pin"), pan));
         }
 
         /// <summary>PAN, PIN and barcode event data: flag, KSN length, KSN, data (read by the builders in MTUSDKNET.cs).</summary>

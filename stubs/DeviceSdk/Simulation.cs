@@ -53,6 +53,19 @@ namespace DeviceSimulation
 
         public static string Action() { return Get("action", "present").ToLowerInvariant(); }
 
+        /// <summary>ISO 9564 format 0 PIN block: (0, PIN length, PIN, F padding) XOR (0000, the 12 PAN digits before the check digit).</summary>
+        public static byte[] PinBlock(string pin, string pan)
+        {
+            string digits = "000000000000" + (pan.Length > 0 ? pan.Substring(0, pan.Length - 1) : "");
+            byte[] block = MagTek.utils.HexStringToByteArray(("0" + pin.Length.ToString("X") + pin).PadRight(16, 'F'));
+            byte[] panField = MagTek.utils.HexStringToByteArray("0000" + digits.Substring(digits.Length - 12));
+            for (int i = 0; i < 8; i++)
+            {
+                block[i] ^= panField[i];
+            }
+            return block;
+        }
+
         /// <summary>Runs the device's answer on its own thread after the configured delay.</summary>
         public static void Later(Action answer)
         {
