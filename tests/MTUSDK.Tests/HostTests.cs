@@ -29,6 +29,7 @@ namespace MTUSDK.Tests
         [Fact]
         public void ServesEveryRouteGroupWithCorsAndWithoutNullMembers()
         {
+            Simulated.Device();
             var enter = new EnterWhenDone();
             System.Console.SetIn(enter);
             var main = typeof(WebApiVELLATIAController).Assembly.GetType("SOLRILIO.WEBAPI.Host.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
