@@ -33,6 +33,13 @@ namespace MTUSDK.Tests
             Assert.Equal("987654321098", Common.byteToHex(data).Substring(0, 12));
             Assert.False(Common.stringTo6Bytes(0, "1234567890123", ref data));
             Assert.False(Common.stringTo6Bytes(0, "-1", ref data));
+
+            // an amount's scale is two decimals, however the client wrote it
+            Pinpad();
+            string arqc = Host().RequestSmartCard(new RequestSmartCardRequest { DeviceID = Pad, ConfirmationWaitTime = 2, Amount = 25m,
+                CashBack = 7.5m }).TransactionOutput.ARQCData;
+            Assert.Contains("9F0206000000002500", arqc);
+            Assert.Contains("9F0306000000000750", arqc);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using NSMTEMVTLVParser;
 using MTPPSCRANET;
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -349,7 +350,7 @@ namespace SOLRILIO.WEBAPI
 
                     try
                     {
-                        string strAmount = Convert.ToString(lpRequest.Amount);
+                        string strAmount = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", lpRequest.Amount);
                         strAmount = strAmount.Replace(".", "");
                         isValidData = this.m_MTPPSCRACommon.stringTo6Bytes(0, strAmount, ref amount);
                         if (isValidData == false)
@@ -359,7 +360,7 @@ namespace SOLRILIO.WEBAPI
                             throw new MTPPSCRAFaultException(Convert.ToString(105), "Invalid Amount");
                         }
 
-                        string strCashback = Convert.ToString(lpRequest.CashBack);
+                        string strCashback = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", lpRequest.CashBack);
                         strCashback = strCashback.Replace(".", "");
                         isValidData = this.m_MTPPSCRACommon.stringTo6Bytes(0, strCashback, ref cashback);
                         if (isValidData == false)
@@ -552,7 +553,7 @@ namespace SOLRILIO.WEBAPI
 
                     try
                     {
-                        string strAmount = Convert.ToString(lpRequest.Amount);
+                        string strAmount = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", lpRequest.Amount);
                         strAmount = strAmount.Replace(".", "");
                         isValidData = this.m_MTPPSCRACommon.stringTo6Bytes(0, strAmount, ref amount);
                         if (isValidData == false)
@@ -562,7 +563,7 @@ namespace SOLRILIO.WEBAPI
                             throw new MTPPSCRAFaultException(Convert.ToString(105), "Invalid Amount");
                         }
 
-                        string strCashback = Convert.ToString(lpRequest.CashBack);
+                        string strCashback = string.Format(CultureInfo.InvariantCulture, "{0:0.00}", lpRequest.CashBack);
                         strCashback = strCashback.Replace(".", "");
                         isValidData = this.m_MTPPSCRACommon.stringTo6Bytes(0, strCashback, ref cashback);
                         if (isValidData == false)
