@@ -171,6 +171,7 @@ namespace MTUSDKNET
         public bool startTransaction(Transaction transaction)
         {
             var methods = transaction.PaymentMethods;
+            string amounts = T("9F02", transaction.Amount) + T("9F03", transaction.CashBack);
             if (methods.Contains(PaymentMethod.Swiped))
             {
                 return Prompt(EventType.MTUSDK_EVENT_FEATURE_STATUS, "Cancel", "Timeout", () => Emit(EventType.MTUSDK_EVENT_TRANSACTION,
@@ -181,7 +182,7 @@ namespace MTUSDKNET
                 return Prompt(EventType.TRANSACTION_STATUS, "DATA_CANCELED", "TIME_OUT", () =>
                 {
                     string pan = Get("manual.pan"), expiry = Get("manual.expiry");
-                    Emit(EventType.MANUAL_ENTRY_ARQC, EmvMessage(CardTags(pan, expiry, "", "", PaymentMethod.ManualEntry)));
+                    Emit(EventType.MANUAL_ENTRY_ARQC, EmvMessage(CardTags(pan, expiry, "", "", PaymentMethod.ManualEntry) + amounts));
                     Emit(EventType.MANUAL_ENTRY_CARD_DATA, CardData("", ";" + pan + "=" + expiry + "?", Get("manual.cvv"), PaymentMethod.ManualEntry));
                 });
             }
@@ -191,7 +192,7 @@ namespace MTUSDKNET
                 var type = Present(methods, out pan, out expiry, out aid);
                 string tags = CardTags(pan, expiry, Get("name"), aid, type);
                 emvCard = transaction.QuickChip ? null : tags;
-                Emit(EventType.TransactionDataARQC, EmvMessage(tags));
+                Emit(EventType.TransactionDataARQC, EmvMessage(tags + amounts));
                 if (transaction.QuickChip)
                 {
                     Emit(EventType.TransactionStatus, "QuickChipDeferred");

@@ -235,10 +235,25 @@ namespace MTUSDKNET
             bool ableToProceedWithDebitneedIPEK)
         {
             PaymentMethods = paymentMethods ?? new List<PaymentMethod>();
+            Amount = N12(amount);
+            CashBack = N12(cashBack);
             QuickChip = quickChip;
         }
 
+        /// <summary>An amount as the caller wrote it, as the n12 BCD with two decimals that the ARQC carries; none is 0.</summary>
+        private static string N12(string amount)
+        {
+            long cents = (long)Math.Round(string.IsNullOrEmpty(amount) ? 0 : decimal.Parse(amount) * 100);
+            if (cents < 0 || cents > 999999999999)
+            {
+                throw new ArgumentOutOfRangeException(nameof(amount));
+            }
+            return cents.ToString("D12");
+        }
+
         internal List<PaymentMethod> PaymentMethods { get; }
+        internal string Amount { get; }
+        internal string CashBack { get; }
         internal bool QuickChip { get; }
         public byte Timeout { get; set; }
         public byte TransactionType { get; set; }

@@ -169,6 +169,7 @@ namespace MTUSDK.Tests
             Assert.Equal(Vellatia.Hex(";476173******0010=2512?"), arqc.TransactionOutput.MaskedICCTrack2);
             Assert.Equal("FFFF9876543210E00001", arqc.TransactionOutput.KSN);
             Assert.Equal("02", arqc.TransactionOutput.CardType);
+            Assert.Contains("9F0206000000001234", arqc.TransactionOutput.ARQCData);
 
             var batch = (SmartCardResponse)Api.RequestSendAcquirerResponse(new SendAcquireResponseRequest { DeviceID = "DFS1", ApprovalStatus = 0, IssuerAuthenticationData = "1122334455667788" });
             Assert.Equal("Batch data received", batch.ResultMessage);
