@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Web;
 using System.Web.Http;
 
@@ -7,6 +8,7 @@ namespace MTUSDK.WEBAPI
     {
         protected void Application_Start()
         {
+            bool.TryParse(ConfigurationManager.AppSettings["EnableLog"], out Logger.EnableLogToFile);
             GlobalConfiguration.Configure(WebApiConfig.Register);
         }
     }
