@@ -18,5 +18,23 @@ namespace MTUSDK.Tests
             File.WriteAllLines(path, lines);
             Environment.SetEnvironmentVariable("DEVICE_SIMULATION", path);
         }
+
+        /// <summary>The lines that MTUSDK.WEBAPI.Logger writes (to NLog, as to its file) while the action runs</summary>
+        public static string Logged(Action action)
+        {
+            var lines = new NLog.Targets.MemoryTarget { Layout = "${message}" };
+            var config = new NLog.Config.LoggingConfiguration();
+            config.AddRuleForAllLevels(lines);
+            NLog.LogManager.Configuration = config;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = null;
+            }
+            return string.Join("\n", lines.Logs);
+        }
     }
 }

@@ -117,7 +117,8 @@ namespace MTUSDK.Tests
         public void SmartCardArqcThenTheIssuerApprovesOnceAndDeclinesOnce()
         {
             Pinpad();
-            var arqc = Host().RequestSmartCard(Chip()).TransactionOutput;
+            SmartCardTransactionOutput arqc = null;
+            Assert.DoesNotContain("444F452F4A4F484E", Simulated.Logged(() => arqc = Host().RequestSmartCard(Chip()).TransactionOutput)); // no cardholder name
             Assert.Equal(SmartCardDataType.ARQC, arqc.DataType);
             Assert.Contains("9F0206000000001234", arqc.ARQCData);
             Assert.Equal(Ksn, arqc.KSN);

@@ -162,7 +162,8 @@ namespace MTUSDK.Tests
         {
             Vellatia.Device("MTUSDKDYNAFLEX,USB,DFS1");
             Vellatia.Attach(DeviceType.MTUSDKDYNAFLEX);
-            var arqc = Api.RequestSmartCard(new SmartCardRequest { DeviceID = "DFS1", WaitTime = 5, Amount = 12.34m, PaymentMethods = new[] { "Contact", "Contactless" } });
+            SmartCardResponse arqc = null, batch = null;
+            string log = Simulated.Logged(() => arqc = Api.RequestSmartCard(new SmartCardRequest { DeviceID = "DFS1", WaitTime = 5, Amount = 12.34m, PaymentMethods = new[] { "Contact", "Contactless" } }));
             Assert.True(arqc.ResultStatus);
             Assert.Equal("ARQC received", arqc.ResultMessage);
             Assert.Equal("Visa", arqc.TransactionOutput.CardBrand);
@@ -171,7 +172,9 @@ namespace MTUSDK.Tests
             Assert.Equal("02", arqc.TransactionOutput.CardType);
             Assert.Contains("9F0206000000001234", arqc.TransactionOutput.ARQCData);
 
-            var batch = (SmartCardResponse)Api.RequestSendAcquirerResponse(new SendAcquireResponseRequest { DeviceID = "DFS1", ApprovalStatus = 0, IssuerAuthenticationData = "1122334455667788" });
+            log += Simulated.Logged(() => batch = (SmartCardResponse)Api.RequestSendAcquirerResponse(new SendAcquireResponseRequest { DeviceID = "DFS1", ApprovalStatus = 0, IssuerAuthenticationData = "1122334455667788" }));
+            Assert.Contains("EMV BATCH", log);
+            Assert.DoesNotContain(Vellatia.Hex("DOE/JOHN"), log); // the cardholder name stays out of the log
             Assert.Equal("Batch data received", batch.ResultMessage);
             Assert.Equal(3, batch.TransactionOutput.OperationStatus); // Approved
             Assert.EndsWith("8A023030DFDF1A0100", batch.TransactionOutput.BatchData);
@@ -185,13 +188,15 @@ namespace MTUSDK.Tests
         {
             Vellatia.Device("MTUSDKDYNAPRO,USB,DPS1");
             Vellatia.Attach(DeviceType.MTUSDKDYNAPRO);
-            var arqc = Api.RequestSmartCardEx(new SmartCardRequest { DeviceID = "DPS1", WaitTime = 5, Amount = 5, CardType = 2 });
+            SmartCardExResponse arqc = null;
+            Assert.DoesNotContain(Vellatia.Hex("DOE/JOHN"), Simulated.Logged(() => arqc = Api.RequestSmartCardEx(new SmartCardRequest { DeviceID = "DPS1", WaitTime = 5, Amount = 5, CardType = 2 })));
             Assert.True(arqc.ResultStatus);
             Assert.Equal("ARQC received", arqc.ResultMessage);
             Assert.Equal("FFFF9876543210E00001", arqc.TransactionOutput[0].KSN);
 
             var batch = Assert.IsType<SmartCardExResponse>(Api.RequestSendAcquirerResponse(new SendAcquireResponseRequest { DeviceID = "DPS1", ApprovalStatus = 1 }));
             Assert.Equal("Batch data received", batch.ResultMessage);
+            Assert.False(batch.ResultStatus);
             Assert.Equal(1, batch.TransactionOutput[1].OperationStatus); // Declined
             Assert.EndsWith("8A023035DFDF1A0101", batch.TransactionOutput[1].Data);
 

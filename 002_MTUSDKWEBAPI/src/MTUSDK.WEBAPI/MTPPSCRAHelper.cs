@@ -1162,7 +1162,7 @@ namespace SOLRILIO.WEBAPI
                 if (DeviceSerial != null)
                 {
                     SmartCardTransactionExOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
-                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName=" + SmartCardTransactionExOutput.CardHolderName);
+                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + DeviceSerial.Length);
                 }
                 DeviceSerial = EMVTLVParser.getCardType();
                 if (DeviceSerial != null)
@@ -1262,7 +1262,7 @@ namespace SOLRILIO.WEBAPI
                 if (DeviceSerial != null)
                 {
                     response.TransactionOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
-                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName=" + response.TransactionOutput.CardHolderName);
+                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + DeviceSerial.Length);
                 }
                 DeviceSerial = EMVTLVParser.getCardType();
                 if (DeviceSerial != null)

@@ -106,7 +106,7 @@ namespace MTUSDK.WEBAPI.Helper
                 if (rspDataBytes != null)
                 {
                     lpRetData.CardHolderName = MagTek.utils.ByteArrayToHexString(rspDataBytes);
-                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName=" + lpRetData.CardHolderName);
+                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + rspDataBytes.Length);
                 }
                 rspDataBytes = lpTLV.getCardType();
                 if (rspDataBytes != null)
@@ -190,7 +190,7 @@ namespace MTUSDK.WEBAPI.Helper
                         lpRetData.TransactionOutput.EMVSREDDataForBatch = MagTek.utils.ByteArrayToHexString(rspDataBytes);
                     }
                     
-                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:EMVSREDBytes=" + lpRetData.TransactionOutput.EMVSREDData);
+                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:EMVSREDBytes=" + (isBatchData ? lpRetData.TransactionOutput.EMVSREDDataForBatch : lpRetData.TransactionOutput.EMVSREDData));
                 }
                 rspDataBytes = lpTLV.getMerchantData();
                 if (rspDataBytes != null)
@@ -202,7 +202,7 @@ namespace MTUSDK.WEBAPI.Helper
                 if (rspDataBytes != null)
                 {
                     lpRetData.TransactionOutput.CardHolderName = MagTek.utils.ByteArrayToHexString(rspDataBytes);
-                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName=" + lpRetData.TransactionOutput.CardHolderName);
+                    Logger.Log(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + rspDataBytes.Length);
                 }
                 rspDataBytes = lpTLV.getCardType();
                 if (rspDataBytes != null)

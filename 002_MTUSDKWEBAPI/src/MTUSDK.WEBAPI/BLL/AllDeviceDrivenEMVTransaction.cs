@@ -17,6 +17,7 @@ namespace MTUSDK.WEBAPI.BLL
         private string Batch;
         private SendAcquireResponseRequest Arpc;
         private bool EndScheduled = false;
+        private EMVTransactionState EndState = EMVTransactionState.Approved; // what the status before the batch said
 
         public AllDeviceDrivenEMVTransaction(IDevice device, SmartCardRequest request) : base(device)
         {
@@ -104,7 +105,7 @@ namespace MTUSDK.WEBAPI.BLL
             else if (eventType == EventType.TransactionDataARQC)
             {
                 ARQC = MagTek.utils.ByteArrayToHexString(data.ByteArray);
-                Logger.Log("EMV ARQC," + ARQC);
+                Logger.Log("EMV ARQC," + data.ByteArray.Length + " bytes"); // it holds the cardholder name
 
                 response.TransactionOutput.RawARQCData = data.ByteArray;
                 response.TransactionOutput.ARQCData = ARQC;
@@ -121,7 +122,7 @@ namespace MTUSDK.WEBAPI.BLL
             else if (eventType == EventType.TransactionDataBatch)
             {
                 Batch = MagTek.utils.ByteArrayToHexString(data.ByteArray);
-                Logger.Log("EMV BATCH," + Batch);
+                Logger.Log("EMV BATCH," + data.ByteArray.Length + " bytes");
 
                 response.TransactionOutput.RawBatchData = data.ByteArray;
                 response.TransactionOutput.BatchData = Batch;
@@ -130,7 +131,7 @@ namespace MTUSDK.WEBAPI.BLL
 
                 response = CommonHelper.ParseTLVResponse(response, data.ByteArray, true);
 
-                MakeResponse(EMVTransactionState.Approved, "Batch data received");
+                MakeResponse(EndState, "Batch data received");
             }
             else if (eventType == EventType.ConnectionState)
             {
@@ -291,6 +292,7 @@ namespace MTUSDK.WEBAPI.BLL
                 case EMVTransactionState.Cancelled:
                     if (string.IsNullOrWhiteSpace(Batch))
                     {
+                        EndState = state;
                         EndScheduled = true;
                         Task.Run(async () =>
                         {

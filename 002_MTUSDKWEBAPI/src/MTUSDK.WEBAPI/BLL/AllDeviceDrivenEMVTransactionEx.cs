@@ -17,6 +17,7 @@ namespace MTUSDK.WEBAPI.BLL
         private string Batch;
         private SendAcquireResponseRequest Arpc;
         private bool EndScheduled = false;
+        private EMVTransactionState EndState = EMVTransactionState.Approved; // what the status before the batch said
 
         public AllDeviceDrivenEMVTransactionEx(IDevice device, SmartCardRequest request) : base(device)
         {
@@ -134,7 +135,7 @@ namespace MTUSDK.WEBAPI.BLL
 
                 response.TransactionOutput[1] = CommonHelper.ParseTLVResponse(response.TransactionOutput[1], SmartCardDataType.BATCH, data.ByteArray);
 
-                MakeResponse(EMVTransactionState.Approved, "Batch data received");
+                MakeResponse(EndState, "Batch data received");
             }
             else if (eventType == EventType.ConnectionState)
             {
@@ -289,6 +290,7 @@ namespace MTUSDK.WEBAPI.BLL
                 case EMVTransactionState.Cancelled:
                     if (string.IsNullOrWhiteSpace(Batch))
                     {
+                        EndState = state;
                         EndScheduled = true;
                         Task.Run(async () =>
                         {
