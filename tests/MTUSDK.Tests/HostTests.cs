@@ -26,14 +26,16 @@ namespace MTUSDK.Tests
             }
         }
 
+        private static readonly MethodInfo Main = typeof(WebApiVELLATIAController).Assembly.GetType("SOLRILIO.WEBAPI.Host.Program")
+            .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+
         [Fact]
         public void ServesEveryRouteGroupWithCorsAndWithoutNullMembers()
         {
             Simulated.Device();
             var enter = new EnterWhenDone();
             System.Console.SetIn(enter);
-            var main = typeof(WebApiVELLATIAController).Assembly.GetType("SOLRILIO.WEBAPI.Host.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            var host = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+            var host = new Thread(() => Main.Invoke(null, new object[] { new string[0] }));
             host.Start();
             try
             {
@@ -44,9 +46,9 @@ namespace MTUSDK.Tests
                     try
                     {
                         var request = new HttpRequestMessage(HttpMethod.Get, "api/vellatia/CheckHealth");
-                        request.Headers.Add("Origin", "http://example.org");
+                        request.Headers.Add("Origin", "http://localhost:9100");
                         var answer = client.SendAsync(request).Result;
-                        Assert.Equal("*", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
+                        Assert.Equal("http://localhost:9100", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
                         health = answer.Content.ReadAsStringAsync().Result;
                     }
                     catch (System.AggregateException)
@@ -55,6 +57,11 @@ namespace MTUSDK.Tests
                     }
                 }
                 Assert.Equal("[\"TelsaLio VELLATIA WEB API\",\"OK\"]", health);
+
+                // CORS_ORIGIN names the origins whose pages may call the device API: no other page gets the header
+                var foreign = new HttpRequestMessage(HttpMethod.Post, "api/solriliohost/RequestOperationStatus") { Content = new StringContent("{}", System.Text.Encoding.UTF8, "application/json") };
+                foreign.Headers.Add("Origin", "http://example.org");
+                Assert.False(client.SendAsync(foreign).Result.Headers.Contains("Access-Control-Allow-Origin"));
 
                 // a path as api/help/MTUSDK documents it; null members are left out of the JSON
                 var list = client.PostAsync("api/VELLATIA/RequestDeviceList", new StringContent("{}", System.Text.Encoding.UTF8, "application/json")).Result;
@@ -82,11 +89,17 @@ namespace MTUSDK.Tests
             // what Global.asax's WebApiApplication.Application_Start registers
             var config = new System.Web.Http.HttpConfiguration();
             MTUSDK.WEBAPI.WebApiConfig.Register(config);
-            var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/vellatia/CheckHealth");
-            request.Headers.Add("Origin", "http://example.org");
-            var answer = new HttpClient(new System.Web.Http.HttpServer(config)).SendAsync(request).Result;
-            Assert.Equal("*", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
+            var client = new HttpClient(new System.Web.Http.HttpServer(config));
+            System.Func<string, HttpResponseMessage> checkHealth = origin =>
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/api/vellatia/CheckHealth");
+                request.Headers.Add("Origin", origin);
+                return client.SendAsync(request).Result;
+            };
+            var answer = checkHealth("http://localhost:9100");
+            Assert.Equal("http://localhost:9100", string.Join(",", answer.Headers.GetValues("Access-Control-Allow-Origin")));
             Assert.Equal("[\"TelsaLio VELLATIA WEB API\",\"OK\"]", answer.Content.ReadAsStringAsync().Result);
+            Assert.False(checkHealth("http://example.org").Headers.Contains("Access-Control-Allow-Origin"));
         }
     }
 }

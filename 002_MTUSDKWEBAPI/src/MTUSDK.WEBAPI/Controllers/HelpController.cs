@@ -8,7 +8,6 @@ using System.Web.Http.Cors;
 
 namespace MTUSDK.WEBAPI.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class HelpController : ApiController
     {
         [HttpGet]

@@ -754,7 +754,6 @@ namespace SOLRILIO.WEBAPI.Controllers
     /// <summary>
     /// Web API of the PPSCRA service: each action takes its request as JSON body and hands it on to MTPPSCRAService
     /// </summary>
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class SOLRILIOController : ApiController
     {
         private MTPPSCRAService m_MTPPSCRAService = new MTPPSCRAService();

@@ -10,7 +10,6 @@ using MTUSDKNET;
 
 namespace VELLATIA.WEBAPI.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class VELLATIAController : ApiController, IMTUSDKv1
     {
         ~VELLATIAController()

@@ -12,7 +12,6 @@ namespace SOLRILIO.WEBAPI.Host
     /// as object Controller has default route while hosting
     /// eg. api/WebAPIHelp /Help/
     /// </summary>
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class WebApiHelpController : MTUSDK.WEBAPI.Controllers.HelpController
     {
     }

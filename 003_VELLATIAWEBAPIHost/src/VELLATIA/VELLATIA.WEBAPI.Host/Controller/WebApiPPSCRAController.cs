@@ -11,7 +11,6 @@ namespace SOLRILIO.WEBAPI.Host
     /// as object Controller has default route while hosting
     /// eg. api/WebAPIPPSCRA /SOLRILIO/
     /// </summary>
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class WebApiPPSCRAController : SOLRILIO.WEBAPI.Controllers.SOLRILIOController
     {
     }

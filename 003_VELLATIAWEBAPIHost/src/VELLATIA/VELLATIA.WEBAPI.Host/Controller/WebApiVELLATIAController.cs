@@ -13,7 +13,6 @@ namespace SOLRILIO.WEBAPI.Host
     /// as object Controller has default route while hosting
     /// eg. api/WebAPIMTUSDK /VELLATIA/
     /// </summary>
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class WebApiVELLATIAController : VELLATIA.WEBAPI.Controllers.VELLATIAController
     {
     }
