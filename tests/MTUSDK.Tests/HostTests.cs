@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using SOLRILIO.WEBAPI.Host;
@@ -80,6 +81,35 @@ namespace MTUSDK.Tests
             {
                 enter.Done.Set();
                 host.Join();
+            }
+        }
+
+        [Fact]
+        public void StartOnAPortInUseEndsWithTheFault()
+        {
+            var taken = new TcpListener(IPAddress.Any, 9100);
+            taken.Start();
+            try
+            {
+                System.Exception fault = null;
+                var host = new Thread(() =>
+                {
+                    try
+                    {
+                        Main.Invoke(null, new object[] { new string[0] });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        fault = e.InnerException;
+                    }
+                }) { IsBackground = true };
+                host.Start();
+                Assert.True(host.Join(20000), "the start is still retrying");
+                Assert.NotNull(fault);
+            }
+            finally
+            {
+                taken.Stop();
             }
         }
 

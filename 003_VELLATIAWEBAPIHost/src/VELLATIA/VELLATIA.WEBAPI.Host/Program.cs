@@ -90,9 +90,17 @@ namespace SOLRILIO.WEBAPI.Host
 
             // Create & start server
             // Under Mono, opening now and then faults (NullReferenceException in HttpSelfHostServer.BeginAcceptChannel)
-            // and leaves the listener bound: close that server and open a new one on the same configuration
+            // and leaves the listener bound: close that server and open a new one on the same configuration.
+            // Any other fault lasts (the port in use, no right to bind the address): it is thrown, and the program ends.
             var server = new HttpSelfHostServer(config);
-            while (server.OpenAsync().ContinueWith(open => open.IsFaulted).Result)
+            while (server.OpenAsync().ContinueWith(open =>
+            {
+                if (open.IsFaulted && !(open.Exception.GetBaseException() is NullReferenceException))
+                {
+                    throw open.Exception.GetBaseException();
+                }
+                return open.IsFaulted;
+            }).Result)
             {
                 server.CloseAsync().Wait();
                 server.Dispose();
