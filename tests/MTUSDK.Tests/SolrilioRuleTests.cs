@@ -96,6 +96,7 @@ namespace MTUSDK.Tests
             Assert.Equal("101 Invalid IssuerAuthenticationData Parameter", Fault(() => Host().RequestSendAcquirerResponse(
                 new RequestSendAcquirerResponseRequest { DeviceID = Pad, KSN = Ksn })));
             Assert.Equal("104 Device Open Failed", Fault(() => Host().RequestPIN(new RequestPINRequest { DeviceID = "USB://PP99", WaitTime = 1 })));
+            Assert.Equal("104 Device Open Failed", Fault(() => Host().RequestEMVTags(new RequestEMVTagsRequest { DeviceID = "USB://PP99", RequestType = RequestType.GET, Data = "5F2A00" })));
             Assert.Equal("105 Invalid Amount", Fault(() => Host().RequestSmartCard(new RequestSmartCardRequest { DeviceID = Pad, Amount = -1 })));
 
             var swipe = Task.Run(() => Host().RequestCardSwipe(new RequestCardSwipeRequest { DeviceID = Pad, WaitTime = 4 }));

@@ -408,7 +408,7 @@ namespace SOLRILIO.WEBAPI
                             {
                                 OperationStatus = statusCode,
                             };
-
+                            m_OperationStatus = OperationStatus.IDLE;
                             return response;
                         }
 
@@ -435,7 +435,8 @@ namespace SOLRILIO.WEBAPI
                                 {
                                     m_HandleSmartCardWaitComplete = new EventWaitHandle(false, EventResetMode.ManualReset);
 
-                                    if (m_HandleSmartCardWaitComplete.WaitOne((lpRequest.ConfirmationWaitTime + THREAD_WAIT_TIME) * 1000))
+                                    // a batch that came before this handle has set the one before it: its data is here already
+                                    if (response.TransactionOutput[1].RawData != null || m_HandleSmartCardWaitComplete.WaitOne((lpRequest.ConfirmationWaitTime + THREAD_WAIT_TIME) * 1000))
                                     {
                                         if (response.TransactionOutput[1].RawData != null)
                                         {
@@ -867,6 +868,10 @@ namespace SOLRILIO.WEBAPI
                         m_OperationStatus = OperationStatus.IDLE;
                         throw new MTPPSCRAFaultException(Convert.ToString(102), "Invalid Request Type");
                     }
+                }
+                else
+                {
+                    throw new MTPPSCRAFaultException(Convert.ToString(104), "Device Open Failed");
                 }
             }
             catch (MTPPSCRAFaultException ex)
@@ -1430,7 +1435,7 @@ namespace SOLRILIO.WEBAPI
             catch (MTPPSCRAFaultException ex)
             {
                 this.m_MTPPSCRACommon.debugMessage("- MTPPSCRAHelper:RequestEndEMVSession Exception With Message: " + ex.Message);
-                throw new MTPPSCRAFaultException(Convert.ToString(101), ex.Message);
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -1661,6 +1666,10 @@ namespace SOLRILIO.WEBAPI
                                     throw new MTPPSCRAFaultException(Convert.ToString(101), "Device Operation Timeout:Send Acquirer Response");
                                 }
                             }
+                            else
+                            {
+                                throw new MTPPSCRAFaultException(Convert.ToString(101), "No ARPC Data");
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -1799,6 +1808,7 @@ namespace SOLRILIO.WEBAPI
                 else
                 {
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:RequestEMVTags Device Not Opened:");
+                    throw new MTPPSCRAFaultException(Convert.ToString(104), "Device Open Failed");
                 }
             }
             catch (MTPPSCRAFaultException ex)
