@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
 using SOLRILIO.WEBAPI;
@@ -88,6 +89,8 @@ namespace MTUSDK.Tests
 
             // 041234FFFFFFFFFF xor 0000173900101001 (PAN digits 4-15)
             Assert.Equal(Ksn + "|041223C6FFEFEFFE|0", pin.PINData);
+            // the PIN mode is read from the request body with the rest
+            Assert.Equal(2, new StringContent("{\"PINMode\":2}", Encoding.UTF8, "application/json").ReadAsAsync<RequestPINRequest>().Result.PINMode);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace SOLRILIO.WEBAPI
         public string DeviceID { get; set; }
         [DataMember]
         public int WaitTime { get; set; }
-
+        [DataMember]
         public int PINMode { get; set; }
         [DataMember]
         public int MaxPINLength { get; set; }
