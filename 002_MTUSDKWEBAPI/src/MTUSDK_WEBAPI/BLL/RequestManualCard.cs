@@ -163,7 +163,11 @@ namespace MTUSDK.WEBAPI.BLL
 
                 DeviceFeature feature = FeatureStatusBuilder.GetDeviceFeature(data.StringValue);
                 FeatureStatus Status = FeatureStatusBuilder.GetFeatureStatus(data.StringValue);
-                response.StatusCode = response.CardManualOutput.CardOperationStatus = DynaPro.GetOpStatus(Status);
+                response.StatusCode = DynaPro.GetOpStatus(Status);
+                if (response.CardManualOutput != null) // no card data yet before the manual entry ARQC
+                {
+                    response.CardManualOutput.CardOperationStatus = DynaPro.GetOpStatus(Status);
+                }
             }
             else if (eventType == EventType.MANUAL_ENTRY_ARQC)
             {

@@ -23,7 +23,7 @@ namespace MTUSDK.WEBAPI.BLL
         {
             pinRequest = request;
             pinResponse.DeviceID = string.IsNullOrWhiteSpace(request.DeviceID) ? Device.Name : request.DeviceID;
-            endResponse.DeviceID = pinRequest.DeviceID;
+            endResponse.DeviceID = pinResponse.DeviceID;
             Name = "MTUSDK Request PIN";
             deviceType = Device.getConnectionInfo().getDeviceType();
         }
@@ -33,7 +33,7 @@ namespace MTUSDK.WEBAPI.BLL
         {
             panRequest = request;
             panResponse.DeviceID = string.IsNullOrWhiteSpace(request.DeviceID) ? Device.Name : request.DeviceID;
-            endResponse.DeviceID = panRequest.DeviceID;
+            endResponse.DeviceID = panResponse.DeviceID;
             Name = "MTUSDK Request PIN";
             deviceType = Device.getConnectionInfo().getDeviceType();
         }
@@ -106,7 +106,7 @@ namespace MTUSDK.WEBAPI.BLL
 
             if (deviceType == DeviceType.MTDEVICE_TYPE_TDYNAMO && pinRequest == null)
             {
-                MakeResponse(false, pinResponse.DeviceID + " does not support this function!");
+                MakeResponse(false, panResponse.DeviceID + " does not support this function!");
                 return;
             }
             Connect();
@@ -270,8 +270,12 @@ namespace MTUSDK.WEBAPI.BLL
 
                 switch (status)
                 {
-                    case FeatureStatus.Error:
                     case FeatureStatus.Ok:
+                        {
+                            MakeResponse(true, data.StringValue);
+                            break;
+                        }
+                    case FeatureStatus.Error:
                     case FeatureStatus.NoChange:
                     case FeatureStatus.Cancel:
                     case FeatureStatus.Timeout:
