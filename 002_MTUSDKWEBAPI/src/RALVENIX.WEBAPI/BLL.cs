@@ -10,6 +10,10 @@ namespace SOLRILIO.WEBAPI
         {
             m_SOLRILIOHelperNew.deviceConnectionHasChanged += new EventHandler<MTPPSCRAHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
             m_SOLRILIOHelperNew.isDeviceAvailable += new MTPPSCRAHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
+        }
+        // the shared helper's handlers are added once, not once per BLL (each request makes one)
+        static BLL()
+        {
             m_SOLRILIOHelper.deviceConnectionHasChanged += new EventHandler<MTPPSCRAHelper.ConnectionInfo>(M_SOLRILIOHelper_deviceConnectionHasChanged);
             m_SOLRILIOHelper.isDeviceAvailable += new MTPPSCRAHelper.DeviceAvailable(M_SOLRILIOHelper_isDeviceAvailable);
         }
@@ -23,7 +27,7 @@ namespace SOLRILIO.WEBAPI
             return m_SOLRILIOHelper.IsDeviceExist(deviceid);
         }
 
-        private bool M_SOLRILIOHelper_isDeviceAvailable(string DeviceID)
+        private static bool M_SOLRILIOHelper_isDeviceAvailable(string DeviceID)
         {
             if (connectedDeviceArray.Contains(DeviceID))
             {
@@ -34,7 +38,7 @@ namespace SOLRILIO.WEBAPI
             return true;
         }
 
-        private void M_SOLRILIOHelper_deviceConnectionHasChanged(object sender, MTPPSCRAHelper.ConnectionInfo e)
+        private static void M_SOLRILIOHelper_deviceConnectionHasChanged(object sender, MTPPSCRAHelper.ConnectionInfo e)
         {
             if (e.isConnected)
             {
@@ -58,7 +62,7 @@ namespace SOLRILIO.WEBAPI
         public const string PPSCRA_OPERATION_STATUS_VERIFY_FAIL = "Verify Fail";
         public const string PPSCRA_OPERATION_STATUS_KEYPAD_SECURITY = "KeyPad Security";
         MTPPSCRAHelper m_SOLRILIOHelperNew = new MTPPSCRAHelper();
-        MTPPSCRACommon m_SOLRILIOCommon = new MTPPSCRACommon();
+        static MTPPSCRACommon m_SOLRILIOCommon = new MTPPSCRACommon();
         static MTPPSCRAHelper m_SOLRILIOHelper = new MTPPSCRAHelper();
         static ArrayList connectedDeviceArray = new ArrayList();
 
@@ -202,7 +206,7 @@ namespace SOLRILIO.WEBAPI
                 MTPPSCRAException ErrorDetail = new MTPPSCRAException();
                 throw new FaultException<MTPPSCRAException>(ErrorDetail, ex.Message, new FaultCode(System.Convert.ToString(101)));
             }
-            if (RequestSendCommandRequest.WaitBeforeEndSession > 0)
+            if (RequestSendCommandRequest.EndSession && RequestSendCommandRequest.WaitBeforeEndSession > 0)
             {
                 System.Threading.Thread.Sleep(RequestSendCommandRequest.WaitBeforeEndSession);
             }

@@ -326,7 +326,7 @@ namespace MTUSDK.WEBAPI.Helper
             {
                 if (reserved != null)
                 {
-                    Array.Copy(reserved, 0, emvRequestData, 5, 4);
+                    Array.Copy(reserved, 0, emvRequestData, 6, 4);
                 }
             }
             catch
@@ -434,6 +434,7 @@ namespace MTUSDK.WEBAPI.Helper
                     _bigBlockDataBufferLength = dataLen;
                 }
                 _bigBlockDataLength = 0;
+                _bigBlockDataList.Clear();
                 result = dataLen;
             }
             else if (blockID == 0x63)
