@@ -463,7 +463,7 @@ namespace NSMTEMVTLVParser
                 if (_EMVDataElement != null)
                 {
                     byte[] bytes = getValueForTag(_TAG_MSR_FALLBACK_INDICATOR);
-                    if (bytes != null)
+                    if (bytes != null && bytes.Length > 0)
                     {
                         fallback = (bytes[0] == 0x01) ? true : false;
                     }

@@ -13,21 +13,27 @@ namespace MTUSDK.WEBAPI
 
         public static IBusinessLogic GetCurrentBusinesLogic(IDevice device)
         {
-            if (device != null && stateMachines.ContainsKey(device))
-                return stateMachines[device];
+            lock (stateMachines)
+            {
+                if (device != null && stateMachines.ContainsKey(device))
+                    return stateMachines[device];
+            }
             return null;
         }
         private static IBusinessLogic addToStateMachine(IDevice device, IBusinessLogic bl)
         {
             if (device == null)
                 return null;
-            if (stateMachines.ContainsKey(device))
+            lock (stateMachines)
             {
-                Logger.Log(string.Format("use bl in the list {0}", stateMachines[device].GetHashCode()));
-                return stateMachines[device];
+                if (stateMachines.ContainsKey(device))
+                {
+                    Logger.Log(string.Format("use bl in the list {0}", stateMachines[device].GetHashCode()));
+                    return stateMachines[device];
+                }
+                Logger.Log(string.Format("add bl in the list {0}", bl.GetHashCode()));
+                stateMachines[device] = bl;
             }
-            Logger.Log(string.Format("add bl in the list {0}", bl.GetHashCode()));
-            stateMachines[device] = bl;
             bl.StateUpdated += Bl_StateUpdated;
             return bl;
         }
@@ -41,7 +47,10 @@ namespace MTUSDK.WEBAPI
                     IBusinessLogic bl = sender as IBusinessLogic;
                     Logger.Log( bl.Name + " is removed from list");
                     bl.StateUpdated -= Bl_StateUpdated;
-                    stateMachines.Remove(bl.Device);
+                    lock (stateMachines)
+                    {
+                        stateMachines.Remove(bl.Device);
+                    }
                 }
             }
             catch

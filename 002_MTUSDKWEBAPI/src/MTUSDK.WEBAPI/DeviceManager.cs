@@ -70,6 +70,11 @@ namespace MTUSDK.WEBAPI
             {
             }
             AllDevices.Remove(device);
+            foreach (var manager in deviceAutoCleanList.Where(m => m.Device == device).ToArray())
+            {
+                device.unsubscribeAll(manager);
+                deviceAutoCleanList.Remove(manager);
+            }
         }
         public static void ReleaseAllDevice()
         {
@@ -116,7 +121,7 @@ namespace MTUSDK.WEBAPI
                         {
                             if (connection == ConnectionType.USB) return pair.Value.DeviceID; // if USB, it is only ONE device
                         }
-                        if (address.Equals(pair.Value.Address, StringComparison.CurrentCultureIgnoreCase))
+                        if (string.Equals(address, pair.Value.Address, StringComparison.CurrentCultureIgnoreCase))
                             return pair.Value.DeviceID;
                     }
                 }
@@ -170,9 +175,11 @@ namespace MTUSDK.WEBAPI
                     }
                     return "";
                 }
+                device.getDeviceControl().close();
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Log("Connect device failed - " + ex.Message);
             }
             return "";
         }

@@ -25,7 +25,10 @@ namespace MTUSDK.WEBAPI
                     if (!string.IsNullOrWhiteSpace(path))
                     {
                         var filename = (string.IsNullOrWhiteSpace(path) ? System.DateTime.Now.ToString("yyyyMMdd") + ".log" : Path.Combine(path, System.DateTime.Now.ToString("yyyyMMdd") + ".log"));
-                        File.AppendAllText(filename, info + "\n");
+                        lock (m_Logger)
+                        {
+                            File.AppendAllText(filename, info + "\n");
+                        }
                     }
                 }
             }

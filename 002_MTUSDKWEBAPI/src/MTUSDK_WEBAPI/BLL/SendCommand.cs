@@ -92,7 +92,7 @@ namespace MTUSDK.WEBAPI.BLL
                         {
                             MakeResponse(true, "Completed.", responseData.Task.Result);
                         }
-                        else
+                        else if (State != BL_State.Error) // a send that failed has answered already
                         {
                             MakeResponse(false, "Timeout", null);
                         }

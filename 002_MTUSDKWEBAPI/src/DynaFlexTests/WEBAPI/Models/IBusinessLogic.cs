@@ -76,11 +76,6 @@ namespace MTUSDK.WEBAPI.Models
         {
             Logger.Log($"{GetHashCode()} Wait for update - {WaitSeconds} Seconds");
             
-            if (lastUpdate != null)
-            {
-                return lastUpdate;
-            }
-            
             TaskCompletionSource<BL_UpdatingInfo> completeUpdate = new TaskCompletionSource<BL_UpdatingInfo>();
             EventHandler<BL_UpdatingInfo> EH = (sender, e) =>
             {
@@ -92,6 +87,13 @@ namespace MTUSDK.WEBAPI.Models
             Logger.Log($"{GetHashCode()} Register StateUpdate");
             try
             {
+                // an update made before the handler was registered is taken once, at once
+                BL_UpdatingInfo earlier = lastUpdate;
+                if (earlier != null)
+                {
+                    lastUpdate = null;
+                    return earlier;
+                }
                 if (completeUpdate.Task.Wait(WaitSeconds * 1000))
                 {
                     Logger.Log("BLL completed");

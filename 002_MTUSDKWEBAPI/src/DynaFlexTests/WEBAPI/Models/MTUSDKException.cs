@@ -15,7 +15,7 @@ namespace MTUSDK.WEBAPI.Models
 
         public MTUSDKException(IEnumerable<KeyValuePair<String, String>> Data)
         {
-            this.TransactionUTCTimestamp = DateTime.Now.ToLongTimeString();
+            this.TransactionUTCTimestamp = DateTime.UtcNow.ToString("u");
             this.AdditionalData = Data.ToArray();
         }
     }
