@@ -749,7 +749,6 @@ namespace SOLRILIO.WEBAPI
 namespace SOLRILIO.WEBAPI.Controllers
 {
     using System.Net;
-    using System.Web.Http.Cors;
 
     /// <summary>
     /// Web API of the PPSCRA service: each action takes its request as JSON body and hands it on to MTPPSCRAService

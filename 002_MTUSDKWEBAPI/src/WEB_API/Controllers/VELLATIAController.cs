@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using MTUSDK.WEBAPI;
 using MTUSDK.WEBAPI.BLL;
 using MTUSDK.WEBAPI.Models;

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using MTUSDK.WEBAPI;
 
 namespace SOLRILIO.WEBAPI.Host
