@@ -163,10 +163,11 @@ namespace MTUSDK.WEBAPI.BLL
 
                 DeviceFeature feature = FeatureStatusBuilder.GetDeviceFeature(data.StringValue);
                 FeatureStatus Status = FeatureStatusBuilder.GetFeatureStatus(data.StringValue);
-                response.StatusCode = DynaPro.GetOpStatus(Status);
+                byte opStatus = DynaPro.GetOpStatus(Status);
+                response.StatusCode = opStatus;
                 if (response.CardManualOutput != null) // no card data yet before the manual entry ARQC
                 {
-                    response.CardManualOutput.CardOperationStatus = DynaPro.GetOpStatus(Status);
+                    response.CardManualOutput.CardOperationStatus = opStatus;
                 }
             }
             else if (eventType == EventType.MANUAL_ENTRY_ARQC)

@@ -95,9 +95,10 @@ namespace SOLRILIO.WEBAPI.Host
             var server = new HttpSelfHostServer(config);
             while (server.OpenAsync().ContinueWith(open =>
             {
-                if (open.IsFaulted && !(open.Exception.GetBaseException() is NullReferenceException))
+                Exception fault = open.Exception?.GetBaseException();
+                if (fault != null && !(fault is NullReferenceException))
                 {
-                    throw open.Exception.GetBaseException();
+                    throw fault;
                 }
                 return open.IsFaulted;
             }).Result)
