@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using SOLRILIO.WEBAPI;
 using Xunit;
-using static MTUSDK.Tests.SolrilioJobTests;
+using static MTUSDK.Tests.SolrilioActionTests;
 using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 
 namespace MTUSDK.Tests
 {
     /// <summary>
-    /// Rules and error paths that the api/solriliohost jobs rest on
+    /// Rules and error paths that the api/solriliohost actions rest on
     /// </summary>
     public class SolrilioRuleTests
     {

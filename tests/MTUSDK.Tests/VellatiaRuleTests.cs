@@ -11,7 +11,7 @@ using Xunit;
 namespace MTUSDK.Tests
 {
     /// <summary>
-    /// Rules the api/vellatia jobs rest on: one flow per device, release, device-type gates, ARPC and brand
+    /// Rules the api/vellatia actions rest on: one flow per device, release, device-type gates, ARPC and brand
     /// </summary>
     public class VellatiaRuleTests
     {

@@ -38,7 +38,7 @@ namespace MTUSDK.Tests
         }
     }
 
-    public class VellatiaJobTests
+    public class VellatiaActionTests
     {
         private static readonly WebApiVELLATIAController Api = Vellatia.Api;
 

@@ -11,9 +11,9 @@ using static SOLRILIO.WEBAPI.MTPPSCRACommon;
 namespace MTUSDK.Tests
 {
     /// <summary>
-    /// The api/solriliohost jobs, one each, through the host's controller against the simulated PIN pad
+    /// The api/solriliohost actions, one each, through the host's controller against the simulated PIN pad
     /// </summary>
-    public class SolrilioJobTests
+    public class SolrilioActionTests
     {
         internal const string Pad = "USB://PP01", Ksn = "9010010B1234560000A1";
 
