@@ -175,7 +175,7 @@ namespace SOLRILIO.WEBAPI
                         var devices = deviceList.Split(',');
                         return devices.Any(x => x.StartsWith("USB://", StringComparison.CurrentCultureIgnoreCase));
                     }
-                    return false; ;
+                    return false;
                 }
                 else
                 {
@@ -302,13 +302,13 @@ namespace SOLRILIO.WEBAPI
             isSet = this.m_HandlePINWaitComplete.WaitOne(0, true);
             if (!isSet)
                 this.m_HandlePINWaitComplete.Set();
-            isSet = this.m_HandleSendCommandWaitComplete.WaitOne(0, true); ;
+            isSet = this.m_HandleSendCommandWaitComplete.WaitOne(0, true);
             if (!isSet)
                 this.m_HandleSendCommandWaitComplete.Set();
             isSet = this.m_HandleSetEMVTagWaitComplete.WaitOne(0, true);
             if (!isSet)
                 this.m_HandleSetEMVTagWaitComplete.Set();
-            isSet = this.m_HandleSmartCardWaitComplete.WaitOne(0, true); ;
+            isSet = this.m_HandleSmartCardWaitComplete.WaitOne(0, true);
             if (!isSet)
                 this.m_HandleSmartCardWaitComplete.Set();
         }
@@ -885,7 +885,6 @@ namespace SOLRILIO.WEBAPI
             {
                 this.m_MTPPSCRACommon.debugMessage("- MTPPSCRAHelper:RequestSendCommand");
                 clearAllData();
-                MTPPSCRAException exs = new MTPPSCRAException();
                 m_OperationStatus = OperationStatus.IDLE;
                 throw new MTPPSCRAFaultException(Convert.ToString(101), ex.Message);
             }
@@ -1120,12 +1119,12 @@ namespace SOLRILIO.WEBAPI
             this.m_MTPPSCRACommon.debugMessage("+ MTPPSCRAHelper:ParseTLVResponse");
             SmartCardTransactionExOutput SmartCardTransactionExOutput = lpSmartCardTransactionExOutput;
             MTEMVTLVParser EMVTLVParser = new MTEMVTLVParser(lpData, true);
-            byte[] DeviceSerial = null;
+            byte[] rspDataBytes = null;
 
             byte[] KSN = null;
 
-            byte[] EMVREfer = EMVTLVParser.getEMVSREDBytes();
-            if (EMVREfer != null)
+            byte[] EMVSREDBytes = EMVTLVParser.getEMVSREDBytes();
+            if (EMVSREDBytes != null)
             {
                 KSN = EMVTLVParser.getKSN();
                 if (KSN != null)
@@ -1133,64 +1132,64 @@ namespace SOLRILIO.WEBAPI
                     SmartCardTransactionExOutput.KSN = this.m_MTPPSCRACommon.byteToHex(KSN);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:KSN=" + SmartCardTransactionExOutput.KSN);
                 }
-                DeviceSerial = EMVTLVParser.getDeviceSerial();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getDeviceSerial();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:DSN=" + SmartCardTransactionExOutput.DeviceSerialNumber);
                 }
-                DeviceSerial = EMVTLVParser.getTransactionDataEncryptionType();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getTransactionDataEncryptionType();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:EncryptionType=" + SmartCardTransactionExOutput.EncryptionType);
                 }
-                DeviceSerial = EMVTLVParser.getNumberOfPaddedBytes();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getNumberOfPaddedBytes();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.NumberOfPaddedBytes = DeviceSerial[0];
+                    SmartCardTransactionExOutput.NumberOfPaddedBytes = rspDataBytes[0];
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:NumberOfPaddedBytes=" + SmartCardTransactionExOutput.NumberOfPaddedBytes.ToString());
                 }
-                DeviceSerial = EMVTLVParser.getEMVSREDBytes();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getEMVSREDBytes();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.EMVSREDData = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.EMVSREDData = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:EMVSREDBytes=" + SmartCardTransactionExOutput.EMVSREDData);
                 }
-                DeviceSerial = EMVTLVParser.getMerchantData();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getMerchantData();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:MerchantData=" + SmartCardTransactionExOutput.MerchantData);
                 }
-                DeviceSerial = EMVTLVParser.getCardHolderName();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getCardHolderName();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
-                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + DeviceSerial.Length);
+                    SmartCardTransactionExOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
+                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + rspDataBytes.Length);
                 }
-                DeviceSerial = EMVTLVParser.getCardType();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getCardType();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.CardType = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.CardType = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardType=" + SmartCardTransactionExOutput.CardType);
                 }
-                DeviceSerial = EMVTLVParser.getFallBackIndicator();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getFallBackIndicator();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.FallbackIndicator = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.FallbackIndicator = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:FallBackIndicator=" + SmartCardTransactionExOutput.FallbackIndicator);
                 }
-                DeviceSerial = EMVTLVParser.getServiceCode();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getServiceCode();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.ServiceCode = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.ServiceCode = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:ServiceCode=" + SmartCardTransactionExOutput.ServiceCode);
                 }
-                DeviceSerial = EMVTLVParser.getMaskedICCTrack2();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getMaskedICCTrack2();
+                if (rspDataBytes != null)
                 {
-                    SmartCardTransactionExOutput.MaskedICCTrack2 = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    SmartCardTransactionExOutput.MaskedICCTrack2 = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:MaskedICCTrack2=" + SmartCardTransactionExOutput.MaskedICCTrack2);
                 }
             }
@@ -1211,11 +1210,11 @@ namespace SOLRILIO.WEBAPI
 
             RequestSmartCardResponse response = lpSmartCardResponse;
             MTEMVTLVParser EMVTLVParser = new MTEMVTLVParser(lpData, true);
-            byte[] DeviceSerial = null;
+            byte[] rspDataBytes = null;
             byte[] KSN = null;
 
-            byte[] EMVREfer = EMVTLVParser.getEMVSREDBytes();
-            if (EMVREfer != null)
+            byte[] EMVSREDBytes = EMVTLVParser.getEMVSREDBytes();
+            if (EMVSREDBytes != null)
             {
                 KSN = EMVTLVParser.getKSN();
                 if (KSN != null)
@@ -1223,74 +1222,74 @@ namespace SOLRILIO.WEBAPI
                     response.TransactionOutput.KSN = this.m_MTPPSCRACommon.byteToHex(KSN);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:KSN=" + response.TransactionOutput.KSN);
                 }
-                DeviceSerial = EMVTLVParser.getDeviceSerial();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getDeviceSerial();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:DSN=" + response.TransactionOutput.DeviceSerialNumber);
                 }
-                DeviceSerial = EMVTLVParser.getTransactionDataEncryptionType();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getTransactionDataEncryptionType();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:EncryptionType=" + response.TransactionOutput.EncryptionType);
                 }
-                DeviceSerial = EMVTLVParser.getNumberOfPaddedBytes();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getNumberOfPaddedBytes();
+                if (rspDataBytes != null)
                 {
                     if (!isBatchData)
                     {
-                        response.TransactionOutput.NumberOfPaddedBytes = DeviceSerial[0];
+                        response.TransactionOutput.NumberOfPaddedBytes = rspDataBytes[0];
                         this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:NumberOfPaddedBytes=" + response.TransactionOutput.NumberOfPaddedBytes.ToString());
                     }
                     else
                     {
-                        response.TransactionOutput.NumberOfPaddedBytesForBatch = DeviceSerial[0];
+                        response.TransactionOutput.NumberOfPaddedBytesForBatch = rspDataBytes[0];
                     }
                 }
-                DeviceSerial = EMVTLVParser.getEMVSREDBytes();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getEMVSREDBytes();
+                if (rspDataBytes != null)
                 {
                     if (!isBatchData)
-                        response.TransactionOutput.EMVSREDData = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                        response.TransactionOutput.EMVSREDData = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     else
-                        response.TransactionOutput.EMVSREDDataForBatch = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                        response.TransactionOutput.EMVSREDDataForBatch = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:EMVSREDBytes=" + response.TransactionOutput.EMVSREDData);
                 }
-                DeviceSerial = EMVTLVParser.getMerchantData();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getMerchantData();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:MerchantData=" + response.TransactionOutput.MerchantData);
                 }
-                DeviceSerial = EMVTLVParser.getCardHolderName();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getCardHolderName();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
-                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + DeviceSerial.Length);
+                    response.TransactionOutput.CardHolderName = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
+                    this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardHolderName length=" + rspDataBytes.Length);
                 }
-                DeviceSerial = EMVTLVParser.getCardType();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getCardType();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.CardType = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.CardType = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:CardType=" + response.TransactionOutput.CardType);
                 }
-                DeviceSerial = EMVTLVParser.getFallBackIndicator();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getFallBackIndicator();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.FallbackIndicator = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.FallbackIndicator = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:FallBackIndicator=" + response.TransactionOutput.FallbackIndicator);
                 }
-                DeviceSerial = EMVTLVParser.getServiceCode();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getServiceCode();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.ServiceCode = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.ServiceCode = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:ServiceCode=" + response.TransactionOutput.ServiceCode);
                 }
-                DeviceSerial = EMVTLVParser.getMaskedICCTrack2();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getMaskedICCTrack2();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.MaskedICCTrack2 = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.MaskedICCTrack2 = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:MaskedICCTrack2=" + response.TransactionOutput.MaskedICCTrack2);
                 }
 
@@ -1319,30 +1318,30 @@ namespace SOLRILIO.WEBAPI
         /// <returns></returns>
         private string getCardBrand(byte[] trackData)
         {
-            var panNumebr = getPAN(trackData);
+            var track2 = getPAN(trackData);
 
-            CreditCardDetector cardDetector = new CreditCardDetector(panNumebr.PAN);
+            CreditCardDetector cardDetector = new CreditCardDetector(track2.PAN);
 
-            string cardType = cardDetector.BrandName;
+            string cardBrand = cardDetector.BrandName;
 
-            return cardType;
+            return cardBrand;
         }
 
         private string getCardBrandByAID (string AID)
         {
             CreditCardDetector cardDetector = new CreditCardDetector(AID.Substring(0, 10), false, true);
 
-            string cardType = cardDetector.BrandName;
+            string cardBrand = cardDetector.BrandName;
 
-            return cardType;
+            return cardBrand;
         }
 
         private TrackTwoModel getPAN(byte[] trackData)
         {
-            string t = Encoding.UTF8.GetString(trackData);
+            string trackTwoData = Encoding.UTF8.GetString(trackData);
 
 
-            string track = t.Substring(t.IndexOf(';') + 1, t.LastIndexOf('?') - t.IndexOf(';') - 1);
+            string track = trackTwoData.Substring(trackTwoData.IndexOf(';') + 1, trackTwoData.LastIndexOf('?') - trackTwoData.IndexOf(';') - 1);
             if (track.Length > 40)
                 throw new Exception("Track data exced maximum length");
             var track2Data = track.Split('=');
@@ -1353,7 +1352,7 @@ namespace SOLRILIO.WEBAPI
                 ExpirationDate = new string(track2Data[1].Take(4).ToArray()),
                 ServiceCode = new string(track2Data[1].Skip(4).Take(3).ToArray()),
                 DiscretionaryData = new string(track2Data[1].Skip(7).ToArray()),
-                SourceString = t.Substring(t.IndexOf(';'), t.LastIndexOf('?') - t.IndexOf(';') + 1)
+                SourceString = trackTwoData.Substring(trackTwoData.IndexOf(';'), trackTwoData.LastIndexOf('?') - trackTwoData.IndexOf(';') + 1)
             };
         }
 
@@ -1635,10 +1634,8 @@ namespace SOLRILIO.WEBAPI
                                 m_HandleSmartCardWaitComplete = new EventWaitHandle(false, EventResetMode.ManualReset);
 
 
-                                byte[] dataToSend = builtARPC;
-
                                 this.m_MTPPSCRACommon.debugMessage("+  MTPPSCRAHelper:SendAcquirerResponse:AcquirerResponse 2");
-                                this.m_MTPPSCRACommon.debugMessage(": MTPPSCRAHelper:SendAcquirerResponse:AcquirerResponse:" + this.m_MTPPSCRACommon.byteToHex(dataToSend));
+                                this.m_MTPPSCRACommon.debugMessage(": MTPPSCRAHelper:SendAcquirerResponse:AcquirerResponse:" + this.m_MTPPSCRACommon.byteToHex(builtARPC));
 
                                 var ret = m_MTPPSCRA.sendAcquirerResponse(builtARPC, builtARPC.Length);
                                 this.m_MTPPSCRACommon.debugMessage("-  MTPPSCRAHelper:SendAcquirerResponse:AcquirerResponse 2");
@@ -1842,11 +1839,11 @@ namespace SOLRILIO.WEBAPI
 
             RequestSendAcquirerResponseResponse response = RequestSendAcquirerResponseResponse;
             MTEMVTLVParser EMVTLVParser = new MTEMVTLVParser(lpData, true);
-            byte[] DeviceSerial = null;
+            byte[] rspDataBytes = null;
             byte[] KSN = null;
 
-            byte[] EMVREfer = EMVTLVParser.getEMVSREDBytes();
-            if (EMVREfer != null)
+            byte[] EMVSREDBytes = EMVTLVParser.getEMVSREDBytes();
+            if (EMVSREDBytes != null)
             {
                 KSN = EMVTLVParser.getKSN();
                 if (KSN != null)
@@ -1854,22 +1851,22 @@ namespace SOLRILIO.WEBAPI
                     response.TransactionOutput.KSN = this.m_MTPPSCRACommon.byteToHex(KSN);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:KSN=" + response.TransactionOutput.KSN);
                 }
-                DeviceSerial = EMVTLVParser.getDeviceSerial();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getDeviceSerial();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.DeviceSerialNumber = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:DSN=" + response.TransactionOutput.DeviceSerialNumber);
                 }
-                DeviceSerial = EMVTLVParser.getTransactionDataEncryptionType();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getTransactionDataEncryptionType();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.EncryptionType = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:EncryptionType=" + response.TransactionOutput.EncryptionType);
                 }
-                DeviceSerial = EMVTLVParser.getMerchantData();
-                if (DeviceSerial != null)
+                rspDataBytes = EMVTLVParser.getMerchantData();
+                if (rspDataBytes != null)
                 {
-                    response.TransactionOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(DeviceSerial);
+                    response.TransactionOutput.MerchantData = this.m_MTPPSCRACommon.byteToHex(rspDataBytes);
                     this.m_MTPPSCRACommon.debugMessage(":MTPPSCRAHelper:ParseTLVResponse:MerchantData=" + response.TransactionOutput.MerchantData);
                 }
             }
@@ -2078,10 +2075,7 @@ namespace SOLRILIO.WEBAPI
                 iret = m_MTPPSCRA.openDevice(lpstrDeviceName);
                 if (iret != 0)
                 {
-                    if (iret != 0)
-                    {
-                        throw new MTPPSCRAFaultException(Convert.ToString(104), "Device Open Failed");
-                    }
+                    throw new MTPPSCRAFaultException(Convert.ToString(104), "Device Open Failed");
                 }
             }
             catch (Exception ex)
