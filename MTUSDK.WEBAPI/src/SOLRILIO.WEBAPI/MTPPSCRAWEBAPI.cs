@@ -9,7 +9,7 @@ namespace SOLRILIO.WEBAPI
     public interface IMTPPSCRA
     {
         /// <summary>
-        /// Trigger the device to display the ¡°Swipe Credit Card¡± screen;
+        /// Trigger the device to display the “Swipe Credit Card” screen;
         /// When the device completes the RequestCardSwipe command, it sends the track data in the reader EncryptionFormat
         /// </summary>
         /// <param name="request">RequestCardSwipeRequest object defines the information requested</param>
@@ -19,8 +19,8 @@ namespace SOLRILIO.WEBAPI
         RequestCardSwipeResponse RequestCardSwipe(RequestCardSwipeRequest RequestCardSwipeRequest);
 
         /// <summary>
-        /// Trigger the device to display the ¡°Enter Account Number¡± screen.
-        /// If an expiration date is provided, the device displays the ¡°Enter Expiration Date¡± screen.
+        /// Trigger the device to display the “Enter Account Number” screen.
+        /// If an expiration date is provided, the device displays the “Enter Expiration Date” screen.
         /// When the Submit button is pressed on the device, it sends the XML structure as a response.
         /// </summary>
         /// <param name="request">RequestManualCardRequest object defines information requested</param>
@@ -48,7 +48,7 @@ namespace SOLRILIO.WEBAPI
         RequestSmartCardResponse RequestSmartCard(RequestSmartCardRequest RequestSmartCardRequest);
 
         /// <summary>
-        /// Trigger the device to display the ¡°Please Sign Front of Device¡± screen.
+        /// Trigger the device to display the “Please Sign Front of Device” screen.
         /// When completed, the signature (in the encryption format) is sent in a response on the input interface.
         /// </summary>
         /// <param name="request">RequestSignatureRequest object define the information requested</param>
@@ -58,7 +58,7 @@ namespace SOLRILIO.WEBAPI
         RequestSignatureResponse RequestSignature(RequestSignatureRequest RequestSignatureRequest);
 
         /// <summary>
-        /// Trigger the device to display the ¡°Enter PIN¡± screen.
+        /// Trigger the device to display the “Enter PIN” screen.
         /// When completed, the device sends the PIN block back to the host.
         /// The PIN block returned is formatted in the selected PIN block formatting option.
         /// </summary>
