@@ -70,7 +70,7 @@ namespace NSMTEMVTLVParser
             if (isHeaderLengthIncluded)
             {
                 //first 2 bytes is length
-                length = (((int)EMVDatBytes[0]) << 8) + (int)EMVDatBytes[1];
+                length = (EMVDatBytes[0] << 8) + EMVDatBytes[1];
                 startIndex = 2;
                 if (length > EMVDatBytes.Length - startIndex)
                 {
@@ -180,7 +180,7 @@ namespace NSMTEMVTLVParser
                             
                             //Do not skip the value of constructed tags. [8.b6 = 1]
                             byte[] bt = utilityClass.HexToByteConversion(strTag);
-                            int constr = 0x20 & (int)bt[0];
+                            int constr = 0x20 & bt[0];
                             if (constr != 0x20)
                             {
                                 i += byteLen;

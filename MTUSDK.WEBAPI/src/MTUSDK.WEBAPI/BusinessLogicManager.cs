@@ -42,7 +42,7 @@ namespace MTUSDK.WEBAPI
         {
             try
             {
-                if (e.State == BL_State.End || e.State == 0 || e.State == BL_State.Error)
+                if (e.State == BL_State.End || e.State == BL_State.Unknown || e.State == BL_State.Error)
                 {
                     IBusinessLogic bl = sender as IBusinessLogic;
                     Logger.Log( bl.Name + " is removed from list");

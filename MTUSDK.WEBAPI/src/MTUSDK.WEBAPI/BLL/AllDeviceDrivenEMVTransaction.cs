@@ -214,11 +214,11 @@ namespace MTUSDK.WEBAPI.BLL
 
                     if (Device.startTransaction(transaction))
                     {
-                        response.TransactionOutput.OperationStatus =(byte) 0;
+                        response.TransactionOutput.OperationStatus = 0;
                     }
                     else
                     {
-                        response.TransactionOutput.OperationStatus = (byte)1;
+                        response.TransactionOutput.OperationStatus = 1;
                         MakeResponse(EMVTransactionState.Error, "failed to start transaction");
                     }
                 }

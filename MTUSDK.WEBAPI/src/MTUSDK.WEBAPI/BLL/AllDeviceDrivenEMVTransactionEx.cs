@@ -212,11 +212,11 @@ namespace MTUSDK.WEBAPI.BLL
 
                     if (Device.startTransaction(transaction))
                     {
-                        response.TransactionOutput[0].OperationStatus = (byte)0;
+                        response.TransactionOutput[0].OperationStatus = 0;
                     }
                     else
                     {
-                        response.TransactionOutput[0].OperationStatus = (byte)1;
+                        response.TransactionOutput[0].OperationStatus = 1;
                         MakeResponse(EMVTransactionState.Error, "failed to start transaction");
                     }
                 }

@@ -94,7 +94,7 @@ namespace MTUSDK.WEBAPI.BLL
 
                     if (val[0] == 0x20 && val.Length > 6)
                     {
-                        response.CardPresent = ((val[6] & (byte)0x10) == 0x10);
+                        response.CardPresent = ((val[6] & 0x10) == 0x10);
                         response.DeviceState = string.Format("{0:X2}", val[1]);
                         MakeResponse(true, "Device status updated - " + val.ByteArrayToHexString());
                         return;
@@ -108,7 +108,7 @@ namespace MTUSDK.WEBAPI.BLL
                 if (val.Length > 2 && val[0] == 0x20 && val.Length > 6)
                 {
 
-                    response.CardPresent = ((val[6] & (byte)0x10) == 0x10);
+                    response.CardPresent = ((val[6] & 0x10) == 0x10);
                     response.DeviceState = string.Format("{0:X2}", val[1]);
                     MakeResponse(true, "Device status updated - " + val.ByteArrayToHexString());
                 }

@@ -59,7 +59,7 @@ namespace MTUSDK.WEBAPI.BLL
                 },
                 new PINRequest(//PIN Request (Encryption Only)
                     (byte)Request.WaitTime,// Wait Time (Second)													
-                    (byte) 1,//Display Message 1 - Processing, 2 - Enter PIN														
+                    1,//Display Message 1 - Processing, 2 - Enter PIN														
                     4,//Min PIN Length															
                     12,//Max PIN Length															
                     0,//Input Tones 0 - Disable, 1 - Enable															

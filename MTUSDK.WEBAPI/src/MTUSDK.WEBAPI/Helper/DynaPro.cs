@@ -239,7 +239,7 @@ namespace MTUSDK.WEBAPI.Helper
             result = sendStartBlockData(dataTypeID, dataLength, deviceType);
             if (result == (int)StatusCodeDevice.Success)
             {
-                Int64 blockCount = (Int64)((dataLength + 59) / 60), errorCount = blockCount;
+                Int64 blockCount = (dataLength + 59) / 60, errorCount = blockCount;
                 Int32 blockID = 0x01;
                 do
                 {

@@ -93,7 +93,7 @@ namespace MTUSDK.WEBAPI.Models
                 PaymentMethods.Add(PaymentMethod.MagneticStripe);
             if ((CardTpye & (int)PaymentMethod.ContactIntegratedCircuitCard) == (int)PaymentMethod.ContactIntegratedCircuitCard)
                 PaymentMethods.Add(PaymentMethod.ContactIntegratedCircuitCard);
-            if ((CardTpye & 4) == 4)
+            if ((CardTpye & (int)PaymentMethod.ContactlessIntegratedCircuitCard) == (int)PaymentMethod.ContactlessIntegratedCircuitCard)
                 PaymentMethods.Add(PaymentMethod.ContactlessIntegratedCircuitCard);
 
             return PaymentMethods.ToArray();
