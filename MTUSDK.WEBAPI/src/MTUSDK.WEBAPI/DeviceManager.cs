@@ -78,8 +78,8 @@ namespace MTUSDK.WEBAPI
         }
         public static void ReleaseAllDevice()
         {
-            var a = AllDevices.Keys.ToArray();
-            foreach (var d in a)
+            var devices = AllDevices.Keys.ToArray();
+            foreach (var d in devices)
             {
                 ReleaseDevice(d);
             }
@@ -210,7 +210,7 @@ namespace MTUSDK.WEBAPI
 
             if (deviceID.StartsWith("IP://", StringComparison.CurrentCultureIgnoreCase))
             {
-                var devID = ConnectDevice("PPSCRA", "TCP", deviceID.Substring(5), deviceID);
+                ConnectDevice("PPSCRA", "TCP", deviceID.Substring(5), deviceID);
                 foreach (var pair in AllDevices)
                 {
                     if (pair.Value.DeviceID.Equals(deviceID, StringComparison.CurrentCultureIgnoreCase))
@@ -219,7 +219,7 @@ namespace MTUSDK.WEBAPI
             }
             else if ( deviceID.StartsWith("TLS12://", StringComparison.CurrentCultureIgnoreCase))
             {
-                var devID = ConnectDevice("PPSCRA", "TCP_TLS", deviceID.Substring(8), deviceID);
+                ConnectDevice("PPSCRA", "TCP_TLS", deviceID.Substring(8), deviceID);
                 foreach (var pair in AllDevices)
                 {
                     if (pair.Value.DeviceID.Equals(deviceID, StringComparison.CurrentCultureIgnoreCase))
@@ -228,7 +228,7 @@ namespace MTUSDK.WEBAPI
             }
             else if (deviceID.StartsWith("TLS12Trust://", StringComparison.CurrentCultureIgnoreCase))
             {
-                var devID = ConnectDevice("PPSCRA", "TCP_TLS_TRUST", deviceID.Substring(13), deviceID);
+                ConnectDevice("PPSCRA", "TCP_TLS_TRUST", deviceID.Substring(13), deviceID);
                 foreach (var pair in AllDevices)
                 {
                     if (pair.Value.DeviceID.Equals(deviceID, StringComparison.CurrentCultureIgnoreCase))
@@ -237,7 +237,7 @@ namespace MTUSDK.WEBAPI
             }
             else if (deviceID.StartsWith("ws://", StringComparison.CurrentCultureIgnoreCase) || deviceID.StartsWith("wss://", StringComparison.CurrentCultureIgnoreCase))
             {
-                var devID = ConnectDevice("MMS", "WEBSOCKET", deviceID, deviceID);
+                ConnectDevice("MMS", "WEBSOCKET", deviceID, deviceID);
                 foreach (var pair in AllDevices)
                 {
                     if (pair.Value.DeviceID.Equals(deviceID, StringComparison.CurrentCultureIgnoreCase))

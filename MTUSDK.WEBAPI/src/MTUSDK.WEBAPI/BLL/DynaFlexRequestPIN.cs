@@ -183,37 +183,37 @@ namespace MTUSDK.WEBAPI.BLL
 
         public bool EndPin(EndPinSessionOptions option)
         {
-            byte wait = 0xFF;
+            byte pinMode = 0xFF;
             if (option == EndPinSessionOptions.Success)
             {
-                wait = 0xFF;
+                pinMode = 0xFF;
             }
             if (option == EndPinSessionOptions.Failed)
             {
-                wait = 0xFE;
+                pinMode = 0xFE;
             }
             if (option == EndPinSessionOptions.Cancel)
             {
-                wait = 0xFD;
+                pinMode = 0xFD;
             }
 
-            return Device.requestPIN(new PINRequest((byte)pinRequest.WaitTime, wait, 4, 12, 0, 1, ""));
+            return Device.requestPIN(new PINRequest((byte)pinRequest.WaitTime, pinMode, 4, 12, 0, 1, ""));
 
         }
         public bool EndPan(EndPinSessionOptions option)
         {
-            byte wait = 0xFF;
+            byte pinMode = 0xFF;
             if (option == EndPinSessionOptions.Success)
             {
-                wait = 0xFF;
+                pinMode = 0xFF;
             }
             if (option == EndPinSessionOptions.Failed)
             {
-                wait = 0xFE;
+                pinMode = 0xFE;
             }
             if (option == EndPinSessionOptions.Cancel)
             {
-                wait = 0xFD;
+                pinMode = 0xFD;
             }
             var methods = SmartCardRequest.GetPaymentMethods(panRequest.UserSupplyPANMethods);
 
@@ -223,7 +223,7 @@ namespace MTUSDK.WEBAPI.BLL
                     PaymentMethods = methods.ToList(),
                     Timeout = (byte)panRequest.WaitTime
                 },
-                new PINRequest((byte)panRequest.WaitTime, wait, 4, 12, 0, 0, ""));
+                new PINRequest((byte)panRequest.WaitTime, pinMode, 4, 12, 0, 0, ""));
 
         }
         public void OnEvent(EventType eventType, IData data)

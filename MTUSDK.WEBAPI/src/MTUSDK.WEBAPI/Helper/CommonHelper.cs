@@ -269,13 +269,13 @@ namespace MTUSDK.WEBAPI.Helper
             {
                 throw new Exception("Track data exced maximum length");
             }
-            string[] fieldSeparator = track2.Split('=');   // separate pan and remaining data
+            string[] track2Data = track2.Split('=');   // separate pan and remaining data
             var result = new TrackTwoModel
             {
-                PAN = fieldSeparator[0],
-                ExpirationDate = new string(fieldSeparator[1].Take(4).ToArray()),
-                ServiceCode = new string(fieldSeparator[1].Skip(4).Take(3).ToArray()),
-                DiscretionaryData = new string(fieldSeparator[1].Skip(7).ToArray()),
+                PAN = track2Data[0],
+                ExpirationDate = new string(track2Data[1].Take(4).ToArray()),
+                ServiceCode = new string(track2Data[1].Skip(4).Take(3).ToArray()),
+                DiscretionaryData = new string(track2Data[1].Skip(7).ToArray()),
                 SourceString = trackTwoData.Substring(trackTwoData.IndexOf(';'), trackTwoData.LastIndexOf('?') - trackTwoData.IndexOf(';') + 1)
             };
 

@@ -7,12 +7,12 @@ namespace MTUSDK.WEBAPI.Helper
             try
             {
                 var ARPCTagSegment = new MagTek.TLV("70", ARPC);
-                var arqc = new MagTek.TLV("FA", ARPCTagSegment);
+                var genericData = new MagTek.TLV("FA", ARPCTagSegment);
                 var listOfTags = MagTek.TLV.parseTLVData(ARQC.Substring(4));
                 var TagValue = MagTek.TLV.getTagValue(listOfTags, "DFDF25"); 
                 var tagseg = new MagTek.TLV("DFDF25", TagValue);
 
-                var authRequestPayload = new MagTek.TLV("FF74", tagseg + arqc);
+                var authRequestPayload = new MagTek.TLV("FF74", tagseg + genericData);
                 return authRequestPayload.ToString();
             }
             catch { }

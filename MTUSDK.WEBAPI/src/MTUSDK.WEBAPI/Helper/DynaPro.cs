@@ -239,7 +239,7 @@ namespace MTUSDK.WEBAPI.Helper
             result = sendStartBlockData(dataTypeID, dataLength, deviceType);
             if (result == (int)StatusCodeDevice.Success)
             {
-                Int64 blockCount = (dataLength + 59) / 60, errorCount = blockCount;
+                Int64 blockCount = (dataLength + 59) / 60, blocksLeft = blockCount;
                 Int32 blockID = 0x01;
                 do
                 {
@@ -247,7 +247,7 @@ namespace MTUSDK.WEBAPI.Helper
                     {
                         blockID = 0x01;
                     }
-                    Int32 blockSendDataLength = errorCount > 1 ? 0x3C : dataLength % 0x3C;
+                    Int32 blockSendDataLength = blocksLeft > 1 ? 0x3C : dataLength % 0x3C;
                     if (blockSendDataLength == 0)
                     {
                         blockSendDataLength = 0x3C;
@@ -257,7 +257,7 @@ namespace MTUSDK.WEBAPI.Helper
 
                     result = sendOneBlockData(dataTypeID, blockID++, sendBuffer, sendBuffer.Length);
                     dataPointer += 0x3C;
-                } while (--errorCount > 0 && result == (Int32)StatusCodeDevice.Success);
+                } while (--blocksLeft > 0 && result == (Int32)StatusCodeDevice.Success);
             }
             return result;
         }

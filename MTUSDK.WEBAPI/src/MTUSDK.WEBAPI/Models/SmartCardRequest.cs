@@ -59,7 +59,7 @@ namespace MTUSDK.WEBAPI.Models
 
         internal static PaymentMethod[] GetPaymentMethods(string[] Payments)
         {
-            HashSet<PaymentMethod> paymentMetheods = new HashSet<PaymentMethod>();
+            HashSet<PaymentMethod> paymentMethods = new HashSet<PaymentMethod>();
 
             if(Payments == null || Payments.Length < 1)
                 throw new InvalidDataContractException("Need payment methods like \"[MSR,Contact,Contactless]\" ");
@@ -69,34 +69,34 @@ namespace MTUSDK.WEBAPI.Models
             {
                 if (pm.ToUpper() == "MSR")
                 {
-                    paymentMetheods.Add(PaymentMethod.MagneticStripe);
+                    paymentMethods.Add(PaymentMethod.MagneticStripe);
                 }
                 else if(pm.ToUpper() == "CONTACT")
                 {
-                    paymentMetheods.Add(PaymentMethod.ContactIntegratedCircuitCard);
+                    paymentMethods.Add(PaymentMethod.ContactIntegratedCircuitCard);
                 }
                 else if(pm.ToUpper() == "CONTACTLESS")
                 {
-                    paymentMetheods.Add(PaymentMethod.ContactlessIntegratedCircuitCard);
+                    paymentMethods.Add(PaymentMethod.ContactlessIntegratedCircuitCard);
                 }
                  else 
                     throw new System.NotSupportedException(pm + " is not supported");
             }
 
-            return paymentMetheods.ToArray();
+            return paymentMethods.ToArray();
         }
 
-        internal static PaymentMethod[] GetPaymentMethods(int CardTpye)
+        internal static PaymentMethod[] GetPaymentMethods(int cardType)
         {
-            HashSet<PaymentMethod> PaymentMethods = new HashSet<PaymentMethod>();
-            if ((CardTpye & (int)PaymentMethod.MagneticStripe) == (int)PaymentMethod.MagneticStripe)
-                PaymentMethods.Add(PaymentMethod.MagneticStripe);
-            if ((CardTpye & (int)PaymentMethod.ContactIntegratedCircuitCard) == (int)PaymentMethod.ContactIntegratedCircuitCard)
-                PaymentMethods.Add(PaymentMethod.ContactIntegratedCircuitCard);
-            if ((CardTpye & (int)PaymentMethod.ContactlessIntegratedCircuitCard) == (int)PaymentMethod.ContactlessIntegratedCircuitCard)
-                PaymentMethods.Add(PaymentMethod.ContactlessIntegratedCircuitCard);
+            HashSet<PaymentMethod> paymentMethods = new HashSet<PaymentMethod>();
+            if ((cardType & (int)PaymentMethod.MagneticStripe) == (int)PaymentMethod.MagneticStripe)
+                paymentMethods.Add(PaymentMethod.MagneticStripe);
+            if ((cardType & (int)PaymentMethod.ContactIntegratedCircuitCard) == (int)PaymentMethod.ContactIntegratedCircuitCard)
+                paymentMethods.Add(PaymentMethod.ContactIntegratedCircuitCard);
+            if ((cardType & (int)PaymentMethod.ContactlessIntegratedCircuitCard) == (int)PaymentMethod.ContactlessIntegratedCircuitCard)
+                paymentMethods.Add(PaymentMethod.ContactlessIntegratedCircuitCard);
 
-            return PaymentMethods.ToArray();
+            return paymentMethods.ToArray();
         }
     }
 }

@@ -626,10 +626,10 @@ namespace VELLATIA.WEBAPI.Controllers
                         ResultMessage = "Cannot initialize transaction!"
                     };
                 bl.Start();
-                int param = request.WaitTime;
-                if (param == 0)
-                    param = request.PINEntryWaitTime + request.ConfirmationWaitTime;
-                BL_UpdatingInfo update = bl.WaitForNextUpdate(param + 5);
+                int waitTime = request.WaitTime;
+                if (waitTime == 0)
+                    waitTime = request.PINEntryWaitTime + request.ConfirmationWaitTime;
+                BL_UpdatingInfo update = bl.WaitForNextUpdate(waitTime + 5);
                 if (update.AttachedObject is SmartCardResponse)
                     return update.AttachedObject as SmartCardResponse;
                 bl.Terminate();
@@ -675,10 +675,10 @@ namespace VELLATIA.WEBAPI.Controllers
                         }
                     };
                 bl.Start();
-                int param = request.WaitTime;
-                if (param == 0)
-                    param = request.PINEntryWaitTime + request.ConfirmationWaitTime;
-                BL_UpdatingInfo update = bl.WaitForNextUpdate(param + 5);
+                int waitTime = request.WaitTime;
+                if (waitTime == 0)
+                    waitTime = request.PINEntryWaitTime + request.ConfirmationWaitTime;
+                BL_UpdatingInfo update = bl.WaitForNextUpdate(waitTime + 5);
                 if (update.AttachedObject is SmartCardExResponse)
                     return update.AttachedObject as SmartCardExResponse;
                 bl.Terminate();
